@@ -1,0 +1,203 @@
+using System;
+using System.Threading.Tasks;
+using Android.Gms.Ads;
+using Android.Gms.Ads.Doubleclick;
+using Android.Gms.Ads.Reward;
+using Xamarin.Forms;
+
+namespace VGamepad.Droid
+{
+
+    public class InterstitialAdsImplementation : IAdmobInterstitialAds
+    {
+        private TaskCompletionSource<bool> displayTask = null;
+        MainPage obj = null;
+        public Task Display(string adId, string adType)
+        {
+            if (displayTask is null)
+            {
+                if (adType == "reward")
+                {
+                    displayTask = new TaskCompletionSource<bool>();
+                    var rewardedVideoAd = MobileAds.GetRewardedVideoAdInstance(Forms.Context);
+                    var eventListener = new AdVideoListener(rewardedVideoAd)
+                    {
+                        AdClosed = () =>
+                        {
+                            if (obj == null)
+                                obj = Application.Current.MainPage as MainPage;
+                            obj.HandleFinishedAd();
+                            if (displayTask is not null)
+                            {
+
+                                displayTask.TrySetResult(rewardedVideoAd.IsLoaded);
+                                displayTask = null;
+                            }
+                        },
+                        AdFailed = () =>
+                        {
+                            if (displayTask is not null)
+                            {
+                                displayTask.TrySetResult(rewardedVideoAd.IsLoaded);
+                                displayTask = null;
+                            }
+                        },
+                        AdLoaded = () =>
+                        {
+                            if (obj == null)
+                                obj = Application.Current.MainPage as MainPage;
+                            obj.HandleFinishedAd();
+                        }
+                    };
+                    AdRequest.Builder adRequestBuilder = new AdRequest.Builder();
+                    rewardedVideoAd.RewardedVideoAdListener = eventListener;
+                    rewardedVideoAd.LoadAd(adId, adRequestBuilder.Build());
+                    return Task.WhenAny(displayTask.Task);
+                    
+                }
+                else
+                {
+                    displayTask = new TaskCompletionSource<bool>();
+                    var AdInterstitial = new InterstitialAd(Forms.Context)
+                    {
+                        AdUnitId = adId
+                    };
+                    var adListener1 = new AdInterstitialListener(AdInterstitial)
+                    {
+                        AdClosed = () =>
+                        {
+                            if (obj == null)
+                                obj = Application.Current.MainPage as MainPage;
+                            obj.HandleFinishedAd();
+                            if (displayTask is not null)
+                            {
+
+                                displayTask.TrySetResult(AdInterstitial.IsLoaded);
+                                displayTask = null;
+                            }
+                        },
+                        AdFailed = () =>
+                        {
+                            if (displayTask is not null)
+                            {
+                                displayTask.TrySetResult(AdInterstitial.IsLoaded);
+                                displayTask = null;
+                            }
+                        },
+                        AdLoaded = () =>
+                        {
+                            if (obj == null)
+                                obj = Application.Current.MainPage as MainPage;
+                            obj.HandleFinishedAd();
+                        }
+                    };
+                    AdRequest.Builder adRequestBuilder = new AdRequest.Builder();
+                    AdInterstitial.AdListener = adListener1;
+                    AdInterstitial.LoadAd(adRequestBuilder.Build());
+                    return Task.WhenAny(displayTask.Task);
+                    
+                }
+            }
+            return null;
+        }
+
+
+        public class AdVideoListener : Java.Lang.Object, IRewardedVideoAdListener
+        {
+            private readonly IRewardedVideoAd _interstitialAd;
+
+            public AdVideoListener(IRewardedVideoAd interstitialAd)
+            {
+                _interstitialAd = interstitialAd;
+            }
+
+            public Action AdLoaded { get; set; }
+
+            public Action AdClosed { get; set; }
+
+            public Action AdFailed { get; set; }
+
+            public void OnRewardedVideoAdLoaded()
+            {
+                if (_interstitialAd.IsLoaded)
+                {
+                    _interstitialAd.Show();
+                }
+
+                AdLoaded?.Invoke();
+            }
+
+            public void OnRewardedVideoAdClosed()
+            {
+                 AdClosed?.Invoke();
+            }
+
+            public void OnRewardedVideoAdFailedToLoad(int errorCode)
+            {
+                AdFailed?.Invoke();
+            }
+
+            public void OnRewarded(IRewardItem reward)
+            {
+            }
+
+            public void OnRewardedVideoAdLeftApplication()
+            {
+            }
+
+            public void OnRewardedVideoAdOpened()
+            {
+            }
+
+            public void OnRewardedVideoStarted()
+            {
+            }
+            public void Dispose()
+            {
+            }
+
+        }
+
+
+        public class AdInterstitialListener : AdListener
+        {
+            private readonly InterstitialAd _interstitialAd;
+            public AdInterstitialListener(InterstitialAd interstitialAd)
+            {
+                _interstitialAd = interstitialAd;
+            }
+
+            public Action AdLoaded { get; set; }
+            public Action AdClosed { get; set; }
+            public Action AdFailed { get; set; }
+
+
+            public override void OnAdLoaded()
+            {
+                base.OnAdLoaded();
+
+                if (_interstitialAd.IsLoaded)
+                {
+                    _interstitialAd.Show();
+                }
+
+                AdLoaded?.Invoke();
+            }
+
+            public override void OnAdClosed()
+            {
+                base.OnAdClosed();
+                
+                    AdClosed?.Invoke();
+            }
+
+            public override void OnAdFailedToLoad(int errorCode)
+            {
+                base.OnAdFailedToLoad(errorCode);
+                AdFailed?.Invoke();
+            }
+            
+        }
+
+    }
+}
