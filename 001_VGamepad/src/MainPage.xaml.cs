@@ -14,14 +14,11 @@ using ImageCircle.Forms.Plugin.Abstractions;
 using System.Numerics;
 using Plugin.DeviceSensors;
 using XYBAButton = VGamepad.CustomControls.XYBAButton;
-using CPadButton = VGamepad.CustomControls.CPadButton;
 using Acr.UserDialogs;
 using VGamepad.CustomControls;
 using Xamarin.Essentials;
 
-using Motion = Plugin.DeviceSensors.Motion;
 using Vibration = Xamarin.Essentials.Vibration;
-using Localization.Resources.Languages;
 using Plugin.StoreReview;
 
 namespace VGamepad

@@ -1,4 +1,6 @@
 using System;
+
+[assembly: Xamarin.Forms.Dependency(typeof(VGamepad.Droid.BodyTracker))]
 namespace VGamepad.Droid
 {
     public class BodyTracker : IBodyTracker

@@ -519,7 +519,7 @@ namespace VGamepad
                 try
                 {
                     bodyTrackerFirstTimeUse = false;
-                    Application.Current.Properties.Add("BodyTrackerFirstTimeUse", bodyTrackerFirstTimeUse.ToString());
+                    Application.Current.Properties.Add("BodyTrackerFirstTimeUse", bodyTrackerFirstTimeUse);
                     await Application.Current.SavePropertiesAsync();
                     await Launcher.OpenAsync(new Uri("https://docs.example/gamepad/BodyTracker-Instruction.pdf"));
                 }

@@ -280,7 +280,7 @@ namespace VGamepad
                 Device.StartTimer(TimeSpan.FromSeconds(2), () =>
                 {
                     sendBuffer = new Byte[clientSocket.ReceiveBufferSize];
-                    clientSocket.BeginReceive(sendBuffer, 0, sendBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), clientSocket);
+                    clientSocket.BeginReceive(sendBuffer, 0, sendBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), sendBuffer);
                     //Check 2 seconds later if the phone name has been registered
                     return false;
                 }); 
@@ -592,7 +592,7 @@ namespace VGamepad
             {
                 clientSocket.EndConnect(AR);
                 receiveBuffer = new Byte[clientSocket.ReceiveBufferSize];
-                clientSocket.BeginReceive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), clientSocket);
+                clientSocket.BeginReceive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), receiveBuffer);
             }
             catch
             {
@@ -602,9 +602,8 @@ namespace VGamepad
         {
             try
             {
-                clientSocket = (Socket)AR.AsyncState;
-                receiveBuffer = null;
-                clientSocket.EndAccept(out receiveBuffer, AR);
+                receiveBuffer = (byte[])AR.AsyncState;
+                receiveBuffer = receiveBuffer.Take(clientSocket.EndReceive(AR)).ToArray();
                 if (receiveBuffer.Length == 0) return;
                 var receivedText = Encoding.ASCII.GetString(receiveBuffer).TrimEnd('\0');
                 if (receivedText.StartsWith("Shock") && shock == true)
@@ -632,7 +631,7 @@ namespace VGamepad
                     ShowConnectedLED(false);
                 }
                 receiveBuffer = new Byte[clientSocket.ReceiveBufferSize];
-                clientSocket.BeginReceive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), clientSocket);
+                clientSocket.BeginReceive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), receiveBuffer);
                 if (RedLED.IsVisible)
                 {
                     HandleReconnect();

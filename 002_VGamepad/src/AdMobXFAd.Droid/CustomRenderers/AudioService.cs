@@ -4,6 +4,7 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(AudioPlayEx.Droid.AudioService))]
 // provide sound for all controls
 namespace AudioPlayEx.Droid
 {

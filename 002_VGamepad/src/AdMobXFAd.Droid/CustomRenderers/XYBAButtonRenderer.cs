@@ -5,6 +5,7 @@ using VGamepad.Droid.JoystickAndroidCustomControl;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(XYBAButton), typeof(XYBAButtonRenderer))]
 namespace VGamepad.Droid.CustomRenderers
 {
     internal class XYBAButtonRenderer : ViewRenderer<XYBAButton, XYBAMainLayout>

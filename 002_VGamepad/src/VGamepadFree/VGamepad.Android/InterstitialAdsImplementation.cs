@@ -1,10 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using Android.Gms.Ads;
-using Android.Gms.Ads.Doubleclick;
 using Android.Gms.Ads.Reward;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VGamepad.Droid.InterstitialAdsImplementation))]
 namespace VGamepad.Droid
 {
 

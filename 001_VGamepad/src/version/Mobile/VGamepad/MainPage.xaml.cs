@@ -585,9 +585,20 @@ namespace VGamepad
         // to change controller image based on image name
         void ChangeBackground(string image)
         {
+            noBackground = image.ToLower().Contains("none");
+            ShowHideGuide(!image.ToLower().Contains("ps"));
             Device.BeginInvokeOnMainThread(() =>
             {
                 Background.Source = ImageSource.FromFile(image);
+                if (ps) SetupPS(); else SetupXbox();
+            });
+            FixBannerAd();
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                ReadApplyLocations();
+                ReadApplyStick();
+                if (noBackground) SetImagesOnButtons(); else UnsetImagesButtons();
+                AdjustXYBAButton();
             });
         }
     }

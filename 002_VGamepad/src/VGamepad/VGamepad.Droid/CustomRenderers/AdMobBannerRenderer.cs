@@ -1,5 +1,4 @@
 using Android.Gms.Ads;
-using Android.Graphics;
 using Android.Util;
 using Android.Views;
 using Xamarin.Forms;

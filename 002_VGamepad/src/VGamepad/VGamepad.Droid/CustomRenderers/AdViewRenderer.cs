@@ -1,7 +1,5 @@
 using Android.Content;
 using Android.Gms.Ads;
-using Android.Gms.Ads.Mediation.Admob;
-using Android.Graphics;
 using Android.Views;
 using VGamepad;
 using VGamepad.CustomControls;

@@ -31,6 +31,7 @@ namespace VGamepad.Droid.CustomRenderers
             {
                 _PressureMainLayout.AddTouchListener((force) =>
                 {
+                    Element.Force = force;
                     PressureControl.InterpretPressure(Element.ClassId);
                 });
 

@@ -1,14 +1,10 @@
 using Android.Content;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Android.Content.Res.Resources;
-
-using static Java.Util.Jar.Attributes;
 
 namespace VGamepad.Droid.JoystickAndroidCustomControl
 {

@@ -1,0 +1,9 @@
+namespace VGamepad
+{
+    public interface BannerAd
+    {
+        void CloseAds();
+
+        void ShowAds();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace VGamepad
+{
+    public interface IAdmobInterstitialAds
+    {
+        Task Display(string adId, string adType);
+    }
+}

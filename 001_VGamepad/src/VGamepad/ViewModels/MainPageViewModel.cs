@@ -1,0 +1,6 @@
+namespace VGamepad.ViewModels
+{
+    public class MainPageViewModel
+    {
+    }
+}
