@@ -15,21 +15,23 @@ namespace VGamepadServer
 
         readonly string password;
         readonly int port;
+        readonly IPAddress address;
         readonly List<Socket> phones = new List<Socket>();
         TcpListener listener;
 
-        public GamepadServer(string password, int port = 5000)
+        public GamepadServer(string password, int port = 5000, string address = "127.0.0.1")
         {
             this.password = password;
             this.port = port;
+            this.address = IPAddress.Parse(address);
         }
 
-        // Raised for every message printed: each registration (id=...) and each event (with its ~).
+        // Raised for every line printed: each registration (id=...), each event (with its ~), connections.
         public event Action<string> Received;
 
         public void Start()
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
+            listener = new TcpListener(address, port);
             listener.Start();
             new Thread(AcceptPhones) { IsBackground = true, Name = "VGamepadServer accept" }.Start();
         }
@@ -100,7 +102,7 @@ namespace VGamepadServer
 
         void Serve(Socket phone)
         {
-            Console.Out.WriteLine("# phone connected " + phone.RemoteEndPoint);
+            Report("# phone connected " + phone.RemoteEndPoint);
             lock (phones)
             {
                 phones.Add(phone);
@@ -125,7 +127,7 @@ namespace VGamepadServer
                 phones.Remove(phone);
             }
             phone.Close();
-            Console.Out.WriteLine("# phone disconnected");
+            Report("# phone disconnected");
         }
 
         // TCP is a stream: take every complete message off the front of what has arrived, keep the rest.
