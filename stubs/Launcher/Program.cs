@@ -62,9 +62,11 @@ namespace Launcher
         static FieldInfo[] NamedFields => typeof(MainPage).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
             .Where(f => f.IsDefined(typeof(GeneratedCodeAttribute))).ToArray();
 
-        static T Find<T>(string name) where T : class
+        // A finger reaches only what is on the screen.
+        static T Find<T>(string name) where T : Element
         {
-            return NamedFields.FirstOrDefault(f => f.Name == name)?.GetValue(Page) as T ?? throw new ArgumentException("no " + typeof(T).Name + " named " + name);
+            var element = NamedFields.FirstOrDefault(f => f.Name == name)?.GetValue(Page) as T ?? throw new ArgumentException("no " + typeof(T).Name + " named " + name);
+            return Shown(element) ? element : throw new ArgumentException(name + " is not on the screen");
         }
 
         static void Run(string[] words)
