@@ -143,6 +143,8 @@ namespace Launcher
                     line += " image=" + image.Source;
                 if (element is Switch toggle)
                     line += toggle.IsToggled ? " on" : " off";
+                if (element is VGamepad.CustomControls.JoystickControl stick)
+                    line += " stick=" + stick.StickName;
                 if (element is Slider slider)
                     line += " value=" + slider.Value.ToString(CultureInfo.InvariantCulture);
                 if (element.BackgroundColor != Color.Default)

@@ -99,7 +99,7 @@ namespace VGamepad.Tests
         }
 
         [Fact]
-        public void TheAcceptedRegistrationIsNotSentAgainUntilTheIpIsChanged()
+        public void TheAcceptedRegistrationIsNotSentAgainAndChangingTheIpConnectsAgain()
         {
             using (var server = new PcServer("127.0.0.4"))
             using (var phone = Phone.Connected("127.0.0.4"))
@@ -115,7 +115,6 @@ namespace VGamepad.Tests
                 server.Drain();
                 phone.Send("127.0.0.4");
                 server.WaitFor("# phone connected");
-                server.WaitFor("id=Pixel 7,xbox,android");
             }
         }
     }

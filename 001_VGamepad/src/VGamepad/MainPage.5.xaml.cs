@@ -49,12 +49,12 @@ namespace VGamepad
 
         private void ProcessInput()
         {
-            sweepAngleSlider1.Value = Math.Clamp(sweepAngle * PressureControl.Force, sweepAngleSlider1.Minimum, sweepAngleSlider1.Maximum);
+            sweepAngleSlider1.Value = sweepAngle * PressureControl.Force;
         }
 
         private void ProcessInput2()
         {
-            sweepAngleSlider2.Value = Math.Clamp(sweepAngle * PressureControl2.Force, sweepAngleSlider2.Minimum, sweepAngleSlider2.Maximum);
+            sweepAngleSlider2.Value = sweepAngle * PressureControl2.Force;
         }
 
         private Task CreateGauge()

@@ -52,7 +52,7 @@ namespace VGamepad
                         Task.Run(() =>
                         {
                             ShowConnectedLED(false);
-                            clientSocket.BeginConnect(endPoint, new AsyncCallback(ConnectCallback), clientSocket);
+                            Connect();
                             StartCommunicating($"released:allall");
                             Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
                             {

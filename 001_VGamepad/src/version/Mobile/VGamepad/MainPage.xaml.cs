@@ -586,7 +586,7 @@ namespace VGamepad
         void ChangeBackground(string image)
         {
             noBackground = image.ToLower().Contains("none");
-            ShowHideGuide(!image.ToLower().Contains("ps"));
+            Device.BeginInvokeOnMainThread(() => ShowHideGuide(!image.ToLower().Contains("ps")));
             Device.BeginInvokeOnMainThread(() =>
             {
                 Background.Source = ImageSource.FromFile(image);
