@@ -20,7 +20,8 @@ namespace VGamepad.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Phone.NewDataDir());
             var activity = new MainActivity();
             Device.InvokeOnMainThreadAsync(() => activity.PerformCreate(null)).Wait();
-            Thread.Sleep(1000);
+            for (int i = 0; i < 50 && Device.InvokeOnMainThreadAsync(() => ((MainPage)Application.Current.MainPage).FindByName<Image>("Background").Source?.ToString()).Result != "XBOXnone.png"; i++)
+                Thread.Sleep(200);
             Device.InvokeOnMainThreadAsync(() =>
             {
                 var page = Assert.IsType<MainPage>(Assert.IsType<App>(Application.Current).MainPage);

@@ -30,10 +30,7 @@ namespace Xamarin.Forms
             get => mainPage;
             set
             {
-                if (mainPage != null)
-                    RemoveLogicalChild(mainPage);
-                mainPage = value;
-                AddLogicalChild(value);
+                mainPage = ReplaceLogicalChild(mainPage, value);
                 OnPropertyChanged();
             }
         }

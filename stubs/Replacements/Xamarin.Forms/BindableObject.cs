@@ -120,6 +120,16 @@ namespace Xamarin.Forms
                 e.DescendantAdded?.Invoke(e, new ElementEventArgs(child));
         }
 
+        // Puts value in the place of old among the children; returns value.
+        internal T ReplaceLogicalChild<T>(T old, T value) where T : Element
+        {
+            if (old != null)
+                RemoveLogicalChild(old);
+            if (value != null)
+                AddLogicalChild(value);
+            return value;
+        }
+
         internal void RemoveLogicalChild(Element child)
         {
             LogicalChildren.Remove(child);

@@ -191,11 +191,7 @@ namespace Xamarin.Forms
             get => content;
             set
             {
-                if (content != null)
-                    RemoveLogicalChild(content);
-                content = value;
-                if (value != null)
-                    AddLogicalChild(value);
+                content = ReplaceLogicalChild(content, value);
                 OnPropertyChanged();
                 OnChildChanged(value);
             }
@@ -241,11 +237,7 @@ namespace Xamarin.Forms
             get => content;
             set
             {
-                if (content != null)
-                    RemoveLogicalChild(content);
-                content = value;
-                if (value != null)
-                    AddLogicalChild(value);
+                content = ReplaceLogicalChild(content, value);
                 OnPropertyChanged();
                 LayoutChildren();
             }
