@@ -46,8 +46,10 @@ namespace VGamepad.Tests
         [Fact]
         public void FirstStartAsksForTheIpThenThePasswordAndThePadReachesTheServer()
         {
+            var dir = Phone.NewDataDir();
+            Phone.Settings(dir, new[] { "Joy1MotionSwitch\tbool\tFalse", "AdvertizeContiousTouch\tbool\tTrue" });
             using (var server = new PcServer("127.0.0.2"))
-            using (var phone = new Phone(Phone.NewDataDir()))
+            using (var phone = new Phone(dir))
             {
                 phone.WaitFor("[prompt] Please enter the IP");
                 phone.Send("1.2.3");
@@ -56,8 +58,6 @@ namespace VGamepad.Tests
                 phone.WaitFor("[prompt] Please enter the IP");
                 phone.Send("127.0.0.2");
                 server.WaitFor("# phone connected");
-                phone.WaitFor("[confirm] Do you want to enable Motion Control?");
-                phone.Send("n");
                 phone.WaitFor("[prompt] Please Set A Password");
                 phone.Send("secret");
                 server.WaitFor("id=Pixel 7,xbox,android");

@@ -310,8 +310,7 @@ namespace VGamepad
                                 {
                                     deviceName = GetDeviceName();
                                 }
-                                sendBuffer = null;
-                                sendBuffer = key != " " ? Encoding.ASCII.GetBytes(deviceName + "@" + key + "~") : Encoding.ASCII.GetBytes(key);
+                                var sendBuffer = key != " " ? Encoding.ASCII.GetBytes(deviceName + "@" + key + "~") : Encoding.ASCII.GetBytes(key);
                                 clientSocket.BeginSend(sendBuffer, 0, sendBuffer.Length, SocketFlags.None, new AsyncCallback(SendCallback), clientSocket);
                                 ShowConnectedLED(true);
                                 attempt = 0;
