@@ -586,10 +586,10 @@ namespace VGamepad
         void ChangeBackground(string image)
         {
             noBackground = image.ToLower().Contains("none");
-            Device.BeginInvokeOnMainThread(() => ShowHideGuide(!image.ToLower().Contains("ps")));
             Device.BeginInvokeOnMainThread(() =>
             {
                 Background.Source = ImageSource.FromFile(image);
+                ShowHideGuide(!image.ToLower().Contains("ps"));
                 if (ps) SetupPS(); else SetupXbox();
             });
             FixBannerAd();
