@@ -135,17 +135,6 @@ namespace Xamarin.Forms
             LogicalChildren.Remove(child);
             child.Parent = null;
         }
-
-        internal Element Root
-        {
-            get
-            {
-                var e = this;
-                while (e.Parent != null)
-                    e = e.Parent;
-                return e;
-            }
-        }
     }
 
     public static class NameScopeExtensions

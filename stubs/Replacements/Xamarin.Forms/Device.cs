@@ -113,12 +113,6 @@ namespace Xamarin.Forms
                 subscriptions.Add((subscriber, message, typeof(TSender), s => callback((TSender)s)));
         }
 
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
-        {
-            lock (subscriptions)
-                subscriptions.RemoveAll(s => s.subscriber == subscriber && s.message == message && s.sender == typeof(TSender));
-        }
-
         public static void Send<TSender>(TSender sender, string message) where TSender : class
         {
             (object, string, Type, Action<object> callback)[] targets;

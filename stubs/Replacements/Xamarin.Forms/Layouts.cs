@@ -33,14 +33,10 @@ namespace Xamarin.Forms
 
         public IList<T> Children { get; }
 
-        public void LowerChild(View view) => Move(view, 0);
-
-        public void RaiseChild(View view) => Move(view, LogicalChildren.Count - 1);
-
-        void Move(View view, int index)
+        public void LowerChild(View view)
         {
             if (LogicalChildren.Remove(view))
-                LogicalChildren.Insert(index, view);
+                LogicalChildren.Insert(0, view);
         }
 
         internal IEnumerable<View> Views => LogicalChildren.OfType<View>().ToArray();

@@ -32,7 +32,6 @@ namespace Xamarin.Forms
         public static Color LightYellow => FromRgb(255, 255, 224);
         public static Color White => FromRgb(255, 255, 255);
         public static Color Black => FromRgb(0, 0, 0);
-        public static Color Gray => FromRgb(128, 128, 128);
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
         public static Color FromRgb(double r, double g, double b) => new Color(r, g, b);
