@@ -38,7 +38,11 @@ namespace Launcher
                     continue;
                 try
                 {
-                    OnUiThread(() => Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
+                    var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (words.FirstOrDefault() == "tap")
+                        Tap(words[1]);
+                    else
+                        OnUiThread(() => Run(words));
                 }
                 catch (Exception e)
                 {
@@ -69,23 +73,30 @@ namespace Launcher
             return Shown(element) ? element : throw new ArgumentException(name + " is not on the screen");
         }
 
+        // A finger holds a tap for about 100 ms: the press, then the release and the click (or the tap of a gesture recognizer).
+        static void Tap(string name)
+        {
+            View view = null;
+            OnUiThread(() => ((view = Find<View>(name)) as Button)?.SendPressed());
+            Thread.Sleep(100);
+            OnUiThread(() =>
+            {
+                if (view is Button button)
+                {
+                    button.SendReleased();
+                    button.SendClicked();
+                }
+                foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    tap.SendTapped(view);
+            });
+        }
+
         static void Run(string[] words)
         {
             if (words.Length == 0)
                 return;
             switch (words[0])
             {
-                case "tap":
-                    var view = Find<View>(words[1]);
-                    if (view is Button button)
-                    {
-                        button.SendPressed();
-                        button.SendReleased();
-                        button.SendClicked();
-                    }
-                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-                        tap.SendTapped(view);
-                    break;
                 case "press":
                     Find<Button>(words[1]).SendPressed();
                     break;
@@ -128,13 +139,13 @@ namespace Launcher
 
         static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
 
-        // Each visible element: name, type, bounds, text, colour, image.
+        // Each element on the screen: name, type, bounds on the screen, text, colour, image.
         static void Screen()
         {
             var names = NamedFields.ToDictionary(f => f.GetValue(Page), f => f.Name);
             foreach (var element in Page.Descendants().OfType<VisualElement>().Where(Shown))
             {
-                var line = (names.TryGetValue(element, out var name) ? name : element.ClassId ?? "-") + " " + element.GetType().Name + " " + element.Bounds;
+                var line = (names.TryGetValue(element, out var name) ? name : element.ClassId ?? "-") + " " + element.GetType().Name + " " + OnScreen(element);
                 if (element is Button button)
                     line += " text=" + button.Text + (button.ImageSource != null ? " image=" + button.ImageSource : "");
                 if (element is Label label)
@@ -155,12 +166,23 @@ namespace Launcher
             }
         }
 
+        // Visible, and its bounds on the screen overlap the screen.
         static bool Shown(Element element)
         {
             for (var e = element; e != null; e = e.Parent)
                 if (e is VisualElement visual && !visual.IsVisible)
                     return false;
-            return true;
+            var bounds = OnScreen((VisualElement)element);
+            return bounds.X < Page.Width && bounds.Right > 0 && bounds.Y < Page.Height && bounds.Bottom > 0;
+        }
+
+        // The element's bounds offset by its parents'.
+        static Rectangle OnScreen(VisualElement element)
+        {
+            var bounds = element.Bounds;
+            for (var e = element.Parent; e is VisualElement parent; e = e.Parent)
+                bounds = new Rectangle(bounds.X + parent.X, bounds.Y + parent.Y, bounds.Width, bounds.Height);
+            return bounds;
         }
     }
 }
