@@ -213,8 +213,10 @@ namespace VGamepad.Tests
                     guided.WaitFor("[alert] Welcome!: Seems like you have problem connecting.", 45);
                     guided.Send("");
                     guided.WaitFor("[open] https://help.example/gamepad/instruction.pdf (com.android.chrome)", 5);
-                    // 50 s without a touch: the keep-alive loop calls ShowAds, the next press shows the reward ad.
+                    // 50 s without a touch: the keep-alive loop calls ShowAds, the next press shows the reward ad
+                    // (once the IP prompt, back since it was cancelled, is cancelled again).
                     Thread.Sleep(TimeSpan.FromTicks(Math.Max(0, (pressed.AddSeconds(55) - DateTime.Now).Ticks)));
+                    guided.Send("");
                     guided.Send("tap A");
                     guided.WaitFor("[ad] showing rewarded video ad (YOUR_ANDROID_REWARD_AD_UNIT_ID)", 5);
                     Assert.False(Printed(phone, "[alert]"), "a notice came again at the next start");

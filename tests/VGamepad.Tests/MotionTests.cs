@@ -174,6 +174,12 @@ namespace VGamepad.Tests
                 Expect("57,-65,86,48,0.42");
                 phone.Send("toggle XaxisSwitch");
                 Expect("57,0,57,0,0.28");
+                // Reverse turned on while X-axis only is on: the stick stays on the x axis (level, then forward).
+                phone.Send("toggle ReverseSwitch");
+                phone.Send("toggle ReverseSwitch");
+                phone.Send("tilt 0 0 9.80665");
+                Assert.Equal("Pixel 7@JoystickControl,0,0,0,0,0~", Next(server));
+                Expect("57,0,57,0,0.28");
                 phone.Send("toggle XaxisSwitch");
                 Expect("57,-65,86,48,0.42");
                 phone.Send("toggle ReverseSwitch");

@@ -17,7 +17,7 @@ namespace VGamepad.Tests
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         public readonly List<string> Output = new List<string>();
 
-        public Phone(string dataDir)
+        public Phone(string dataDir, string culture = null)
         {
             DataDir = dataDir;
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Launcher.dll"))
@@ -28,6 +28,8 @@ namespace VGamepad.Tests
                 UseShellExecute = false
             };
             start.Environment["XDG_DATA_HOME"] = dataDir;
+            if (culture != null)
+                start.Environment["LC_ALL"] = culture;
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => Add(e.Data);
             process.ErrorDataReceived += (s, e) => Add(e.Data);
@@ -38,12 +40,15 @@ namespace VGamepad.Tests
         public string DataDir { get; }
 
         // A phone whose settings already hold the server's IP and password (and no first-start questions).
-        public static Phone Connected(string ip, params string[] settings)
+        public static Phone Connected(string ip, params string[] settings) => new Phone(ConnectedSettings(ip, settings));
+
+        // The settings folder of such a phone.
+        public static string ConnectedSettings(string ip, params string[] settings)
         {
             var dir = NewDataDir();
             Settings(dir, new[] { "ServerIPAddress\tstring\t" + ip, "ServerPass\tstring\tsecret", "Joy1MotionSwitch\tbool\tFalse",
                 "AdvertizeContiousTouch\tbool\tTrue", "WarnLatestUpdate\tbool\tTrue", "ControllerTheme\tstring\tXboxOneSBlack.png" }.Concat(settings));
-            return new Phone(dir);
+            return dir;
         }
 
         public static string NewDataDir() => Directory.CreateTempSubdirectory("vgamepad").FullName;

@@ -118,9 +118,11 @@ namespace VGamepad.Tests
         [Fact]
         public void AMovedButtonIsSavedForTheThemeComesBackAtTheNextStartAndResetPutsItBack()
         {
+            // A phone whose numbers have a decimal comma saves and reads its places as any other.
+            const string culture = "de_DE.UTF-8";
             using (var server = new PcServer("127.0.0.33"))
             {
-                var phone = Phone.Connected("127.0.0.33");
+                var phone = new Phone(Phone.ConnectedSettings("127.0.0.33"), culture);
                 try
                 {
                     Started(server, phone);
@@ -138,7 +140,7 @@ namespace VGamepad.Tests
                     AssertSaved(Phone.SavedSettings(phone.DataDir)["XboxOneSBlack.png_A"], 48, 48, moved[0], moved[1], 29);
 
                     phone.Dispose();
-                    phone = new Phone(phone.DataDir);
+                    phone = new Phone(phone.DataDir, culture);
                     Started(server, phone);
                     ShowsAt(phone, "A", moved[0], moved[1]);
                     phone.Send("tap SettingButton");

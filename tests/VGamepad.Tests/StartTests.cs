@@ -17,7 +17,10 @@ namespace VGamepad.Tests
         [Fact]
         public void StartingMainActivityLoadsTheAppItsPageAndTheNativeControls()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Phone.NewDataDir());
+            var dir = Phone.NewDataDir();
+            Phone.Settings(dir, new[] { "ServerIPAddress\tstring\t127.0.0.5", "ServerPass\tstring\tsecret", "Joy1MotionSwitch\tbool\tFalse",
+                "AdvertizeContiousTouch\tbool\tTrue", "WarnLatestUpdate\tbool\tTrue" });
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
             var activity = new MainActivity();
             Device.InvokeOnMainThreadAsync(() => activity.PerformCreate(null)).Wait();
             for (int i = 0; i < 50 && Device.InvokeOnMainThreadAsync(() => ((MainPage)Application.Current.MainPage).FindByName<Image>("Background").Source?.ToString()).Result != "XBOXnone.png"; i++)
@@ -41,6 +44,25 @@ namespace VGamepad.Tests
                 Assert.True(page.FindByName<Image>("RedLED").IsVisible);
                 Assert.False(page.FindByName<Image>("GreenLED").IsVisible);
             }).Wait();
+
+            // Once the server is there and knows the password, the LED glows: its opacity changes on the UI thread only.
+            int changes = 0, offUiThread = 0;
+            var led = Device.InvokeOnMainThreadAsync(() => ((MainPage)Application.Current.MainPage).FindByName<Frame>("LED")).Result;
+            led.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(VisualElement.Opacity))
+                    return;
+                Interlocked.Increment(ref changes);
+                if (Device.IsInvokeRequired)
+                    Interlocked.Increment(ref offUiThread);
+            };
+            using (new PcServer("127.0.0.5"))
+            {
+                for (int i = 0; i < 150 && changes < 5; i++)
+                    Thread.Sleep(200);
+            }
+            Assert.True(changes >= 5, "the LED never glowed");
+            Assert.Equal(0, offUiThread);
         }
 
         [Fact]
@@ -51,6 +73,8 @@ namespace VGamepad.Tests
             using (var server = new PcServer("127.0.0.2"))
             using (var phone = new Phone(dir))
             {
+                phone.WaitFor("[prompt] Please enter the IP");
+                phone.Send("");
                 phone.WaitFor("[prompt] Please enter the IP");
                 phone.Send("1.2.3");
                 phone.WaitFor("[alert] Warning: Wrong IP Format!");
@@ -82,6 +106,8 @@ namespace VGamepad.Tests
             using (var server = new PcServer("127.0.0.3"))
             using (var phone = new Phone(dir))
             {
+                phone.WaitFor("[prompt] Please Set A Password");
+                phone.Send("");
                 phone.WaitFor("[prompt] Please Set A Password");
                 phone.Send("wrong");
                 server.WaitFor("# phone connected");

@@ -62,7 +62,7 @@ namespace VGamepad
         {
             if (selectedButton != null)
             {
-                string valueToSave = selectedButton.Width + "," + selectedButton.Height + "," + selectedButton.Bounds.X + "," + selectedButton.Bounds.Y + "," + selectedButton.CornerRadius;
+                string valueToSave = FormattableString.Invariant($"{selectedButton.Width},{selectedButton.Height},{selectedButton.Bounds.X},{selectedButton.Bounds.Y},{selectedButton.CornerRadius}");
                 Application.Current.Properties.Remove(controllerTheme + "_" + selectedButton.Text);
                 Application.Current.Properties.Add(controllerTheme + "_" + selectedButton.Text, valueToSave);
 
@@ -75,27 +75,27 @@ namespace VGamepad
             }
             else if (selectedCanvas != null)
             {
-                string valueToSave = selectedCanvas.Width + "," + selectedCanvas.Height + "," + selectedCanvas.Bounds.X + "," + selectedCanvas.Bounds.Y;
+                string valueToSave = FormattableString.Invariant($"{selectedCanvas.Width},{selectedCanvas.Height},{selectedCanvas.Bounds.X},{selectedCanvas.Bounds.Y}");
                 Application.Current.Properties.Remove(controllerTheme + "_" + selectedCanvas.ClassId);
                 Application.Current.Properties.Add(controllerTheme + "_" + selectedCanvas.ClassId, valueToSave);
 
                 if (selectedCanvas.ClassId.Contains("2"))
                 {
-                    string valueToSaveLT = LT.Width + "," + LT.Height + "," + LT.Bounds.X + "," + LT.Bounds.Y + "," + LT.CornerRadius;
+                    string valueToSaveLT = FormattableString.Invariant($"{LT.Width},{LT.Height},{LT.Bounds.X},{LT.Bounds.Y},{LT.CornerRadius}");
                     Application.Current.Properties.Remove(controllerTheme + "_" + LT.Text);
                     Application.Current.Properties.Add(controllerTheme + "_" + LT.Text, valueToSaveLT);
 
-                    string valueToSavePressure2 = canvas2.Width + "," + canvas2.Height + "," + canvas2.Bounds.X + "," + canvas2.Bounds.Y;
+                    string valueToSavePressure2 = FormattableString.Invariant($"{canvas2.Width},{canvas2.Height},{canvas2.Bounds.X},{canvas2.Bounds.Y}");
                     Application.Current.Properties.Remove(controllerTheme + "_" + canvas2.ClassId);
                     Application.Current.Properties.Add(controllerTheme + "_" + canvas2.ClassId, valueToSavePressure2);
                 }
                 else
                 {
-                    string valueToSaveRT = RT.Width + "," + RT.Height + "," + RT.Bounds.X + "," + RT.Bounds.Y + "," + RT.CornerRadius;
+                    string valueToSaveRT = FormattableString.Invariant($"{RT.Width},{RT.Height},{RT.Bounds.X},{RT.Bounds.Y},{RT.CornerRadius}");
                     Application.Current.Properties.Remove(controllerTheme + "_" + RT.Text);
                     Application.Current.Properties.Add(controllerTheme + "_" + RT.Text, valueToSaveRT);
 
-                    string valueToSavePressure1 = canvas.Width + "," + canvas.Height + "," + canvas.Bounds.X + "," + canvas.Bounds.Y;
+                    string valueToSavePressure1 = FormattableString.Invariant($"{canvas.Width},{canvas.Height},{canvas.Bounds.X},{canvas.Bounds.Y}");
                     Application.Current.Properties.Remove(controllerTheme + "_" + canvas.ClassId);
                     Application.Current.Properties.Add(controllerTheme + "_" + canvas.ClassId, valueToSavePressure1);
                 }
@@ -104,7 +104,7 @@ namespace VGamepad
             }
             else if (selectedJoystick != null)
             {
-                string valueToSave = selectedJoystick.Width + "," + selectedJoystick.Height + "," + selectedJoystick.Bounds.X + "," + selectedJoystick.Bounds.Y;
+                string valueToSave = FormattableString.Invariant($"{selectedJoystick.Width},{selectedJoystick.Height},{selectedJoystick.Bounds.X},{selectedJoystick.Bounds.Y}");
                 Application.Current.Properties.Remove(controllerTheme + "_" + selectedJoystick.ClassId);
                 Application.Current.Properties.Add(controllerTheme + "_" + selectedJoystick.ClassId, valueToSave);
 
@@ -112,7 +112,7 @@ namespace VGamepad
             }
             else if (selectedTouchButton != null)
             {
-                string valueToSave = selectedTouchButton.Width + "," + selectedTouchButton.Height + "," + selectedTouchButton.Bounds.X + "," + selectedTouchButton.Bounds.Y;
+                string valueToSave = FormattableString.Invariant($"{selectedTouchButton.Width},{selectedTouchButton.Height},{selectedTouchButton.Bounds.X},{selectedTouchButton.Bounds.Y}");
                 Application.Current.Properties.Remove(controllerTheme + "_" + selectedTouchButton.ClassId);
                 Application.Current.Properties.Add(controllerTheme + "_" + selectedTouchButton.ClassId, valueToSave);
 

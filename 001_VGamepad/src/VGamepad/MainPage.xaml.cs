@@ -326,7 +326,8 @@ namespace VGamepad
                 isIncrease = false;
                 while (true)
                 {
-                    frame.Opacity = value1;
+                    var opacity = value1;
+                    Device.BeginInvokeOnMainThread(() => frame.Opacity = opacity);
                     if (value1 < 0.1)
                     {
                         isIncrease = true;

@@ -74,7 +74,7 @@ namespace VGamepad
                 up = "U";
                 down = "D";
                 reverse = true;
-                magicNumber = -1;
+                magicNumber = xAxisOnly ? 0 : -1;
                 Application.Current.Properties.Remove("Reverse");
                 Application.Current.Properties.Add("Reverse", reverse);
                 await Application.Current.SavePropertiesAsync();

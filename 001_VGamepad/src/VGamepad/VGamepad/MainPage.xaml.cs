@@ -174,7 +174,6 @@ namespace VGamepad
                 else
                 {
                     getPassInUse = false;
-                    return;
                 }
                 getPassInUse = false;
                 passPromptConfig = null;
@@ -402,6 +401,7 @@ namespace VGamepad
                 else
                 {
                     getIPInUse = false;
+                    promptConfig = null;
                     player.FullScreen();
                     return;
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Threading.Tasks;
@@ -97,13 +98,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    LB.WidthRequest = Convert.ToDouble(positions[0]);
-                    LB.HeightRequest = Convert.ToDouble(positions[1]);
+                    LB.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    LB.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     LB.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(LB, newLocation);
@@ -120,13 +121,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    RB.WidthRequest = Convert.ToDouble(positions[0]);
-                    RB.HeightRequest = Convert.ToDouble(positions[1]);
+                    RB.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    RB.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     RB.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(RB, newLocation);
@@ -143,13 +144,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    LT.WidthRequest = Convert.ToDouble(positions[0]);
-                    LT.HeightRequest = Convert.ToDouble(positions[1]);
+                    LT.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    LT.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     LT.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(LT, newLocation);
@@ -166,13 +167,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    RT.WidthRequest = Convert.ToDouble(positions[0]);
-                    RT.HeightRequest = Convert.ToDouble(positions[1]);
+                    RT.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    RT.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     RT.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(RT, newLocation);
@@ -189,13 +190,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    X.WidthRequest = Convert.ToDouble(positions[0]);
-                    X.HeightRequest = Convert.ToDouble(positions[1]);
+                    X.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    X.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     X.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(X, newLocation);
@@ -212,13 +213,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Y.WidthRequest = Convert.ToDouble(positions[0]);
-                    Y.HeightRequest = Convert.ToDouble(positions[1]);
+                    Y.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Y.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     Y.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Y, newLocation);
@@ -235,13 +236,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    A.WidthRequest = Convert.ToDouble(positions[0]);
-                    A.HeightRequest = Convert.ToDouble(positions[1]);
+                    A.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    A.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     A.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(A, newLocation);
@@ -258,13 +259,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    B.WidthRequest = Convert.ToDouble(positions[0]);
-                    B.HeightRequest = Convert.ToDouble(positions[1]);
+                    B.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    B.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     B.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(B, newLocation);
@@ -281,13 +282,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Menu.WidthRequest = Convert.ToDouble(positions[0]);
-                    Menu.HeightRequest = Convert.ToDouble(positions[1]);
+                    Menu.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Menu.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     Menu.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Menu, newLocation);
@@ -304,13 +305,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    View.WidthRequest = Convert.ToDouble(positions[0]);
-                    View.HeightRequest = Convert.ToDouble(positions[1]);
+                    View.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    View.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     View.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(View, newLocation);
@@ -327,13 +328,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Guide.WidthRequest = Convert.ToDouble(positions[0]);
-                    Guide.HeightRequest = Convert.ToDouble(positions[1]);
+                    Guide.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Guide.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     Guide.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Guide, newLocation);
@@ -352,12 +353,12 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Touchpad.WidthRequest = Convert.ToDouble(positions[0]);
-                    Touchpad.HeightRequest = Convert.ToDouble(positions[1]);
+                    Touchpad.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Touchpad.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Touchpad, newLocation);
@@ -375,13 +376,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Rec.WidthRequest = Convert.ToDouble(positions[0]);
-                    Rec.HeightRequest = Convert.ToDouble(positions[1]);
+                    Rec.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Rec.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     Rec.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Rec, newLocation);
@@ -397,13 +398,13 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Talk.WidthRequest = Convert.ToDouble(positions[0]);
-                    Talk.HeightRequest = Convert.ToDouble(positions[1]);
+                    Talk.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Talk.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
                     Talk.CornerRadius = Convert.ToInt32(positions[4]);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Talk, newLocation);
@@ -420,12 +421,12 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    JoystickControl.WidthRequest = Convert.ToDouble(positions[0]);
-                    JoystickControl.HeightRequest = Convert.ToDouble(positions[1]);
+                    JoystickControl.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    JoystickControl.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(JoystickControl, newLocation);
@@ -444,12 +445,12 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    JoystickControl2.WidthRequest = Convert.ToDouble(positions[0]);
-                    JoystickControl2.HeightRequest = Convert.ToDouble(positions[1]);
+                    JoystickControl2.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    JoystickControl2.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(JoystickControl2, newLocation);
@@ -468,12 +469,12 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    PressureControl.WidthRequest = Convert.ToDouble(positions[0]);
-                    PressureControl.HeightRequest = Convert.ToDouble(positions[1]);
+                    PressureControl.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    PressureControl.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(PressureControl, newLocation);
@@ -490,12 +491,12 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    PressureControl2.WidthRequest = Convert.ToDouble(positions[0]);
-                    PressureControl2.HeightRequest = Convert.ToDouble(positions[1]);
+                    PressureControl2.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    PressureControl2.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(PressureControl2, newLocation);
@@ -513,13 +514,13 @@ namespace VGamepad
                     var positions = locationData.Split(new char[] { ',' });
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
 
-                    canvas.WidthRequest = Convert.ToDouble(positions[0]);
-                    canvas.HeightRequest = Convert.ToDouble(positions[1]);
+                    canvas.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    canvas.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     AbsoluteLayout.SetLayoutBounds(canvas, newLocation);
                 }
@@ -536,13 +537,13 @@ namespace VGamepad
                     var positions = locationData.Split(new char[] { ',' });
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
 
-                    canvas2.WidthRequest = Convert.ToDouble(positions[0]);
-                    canvas2.HeightRequest = Convert.ToDouble(positions[1]);
+                    canvas2.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    canvas2.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     AbsoluteLayout.SetLayoutBounds(canvas2, newLocation);
                 }
@@ -558,12 +559,12 @@ namespace VGamepad
                 {
                     var positions = locationData.Split(new char[] { ',' });
 
-                    Navigation.WidthRequest = Convert.ToDouble(positions[0]);
-                    Navigation.HeightRequest = Convert.ToDouble(positions[1]);
+                    Navigation.WidthRequest = Convert.ToDouble(positions[0], CultureInfo.InvariantCulture);
+                    Navigation.HeightRequest = Convert.ToDouble(positions[1], CultureInfo.InvariantCulture);
 
                     var newLocation = new Rectangle(
-                        Convert.ToDouble(positions[2]) / (screenWidth - Convert.ToDouble(positions[0])),
-                        Convert.ToDouble(positions[3]) / (screenHeight - Convert.ToDouble(positions[1])),
+                        Convert.ToDouble(positions[2], CultureInfo.InvariantCulture) / (screenWidth - Convert.ToDouble(positions[0], CultureInfo.InvariantCulture)),
+                        Convert.ToDouble(positions[3], CultureInfo.InvariantCulture) / (screenHeight - Convert.ToDouble(positions[1], CultureInfo.InvariantCulture)),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize);
                     AbsoluteLayout.SetLayoutBounds(Navigation, newLocation);
