@@ -11,7 +11,7 @@ namespace VGamepad.Droid
     public class InterstitialAdsImplementation : IAdmobInterstitialAds
     {
         private TaskCompletionSource<bool> displayTask = null;
-        MainPage obj = null;
+        MainPage mainPage = null;
         public Task Display(string adId, string adType)
         {
             if (displayTask is null)
@@ -24,9 +24,9 @@ namespace VGamepad.Droid
                     {
                         AdClosed = () =>
                         {
-                            if (obj == null)
-                                obj = Application.Current.MainPage as MainPage;
-                            obj.HandleFinishedAd();
+                            if (mainPage == null)
+                                mainPage = Application.Current.MainPage as MainPage;
+                            mainPage.HandleFinishedAd();
                             if (displayTask is not null)
                             {
 
@@ -44,9 +44,9 @@ namespace VGamepad.Droid
                         },
                         AdLoaded = () =>
                         {
-                            if (obj == null)
-                                obj = Application.Current.MainPage as MainPage;
-                            obj.HandleFinishedAd();
+                            if (mainPage == null)
+                                mainPage = Application.Current.MainPage as MainPage;
+                            mainPage.HandleFinishedAd();
                         }
                     };
                     AdRequest.Builder adRequestBuilder = new AdRequest.Builder();
@@ -58,21 +58,21 @@ namespace VGamepad.Droid
                 else
                 {
                     displayTask = new TaskCompletionSource<bool>();
-                    var AdInterstitial = new InterstitialAd(Forms.Context)
+                    var interstitialAd = new InterstitialAd(Forms.Context)
                     {
                         AdUnitId = adId
                     };
-                    var adListener1 = new AdInterstitialListener(AdInterstitial)
+                    var adListener = new AdInterstitialListener(interstitialAd)
                     {
                         AdClosed = () =>
                         {
-                            if (obj == null)
-                                obj = Application.Current.MainPage as MainPage;
-                            obj.HandleFinishedAd();
+                            if (mainPage == null)
+                                mainPage = Application.Current.MainPage as MainPage;
+                            mainPage.HandleFinishedAd();
                             if (displayTask is not null)
                             {
 
-                                displayTask.TrySetResult(AdInterstitial.IsLoaded);
+                                displayTask.TrySetResult(interstitialAd.IsLoaded);
                                 displayTask = null;
                             }
                         },
@@ -80,20 +80,20 @@ namespace VGamepad.Droid
                         {
                             if (displayTask is not null)
                             {
-                                displayTask.TrySetResult(AdInterstitial.IsLoaded);
+                                displayTask.TrySetResult(interstitialAd.IsLoaded);
                                 displayTask = null;
                             }
                         },
                         AdLoaded = () =>
                         {
-                            if (obj == null)
-                                obj = Application.Current.MainPage as MainPage;
-                            obj.HandleFinishedAd();
+                            if (mainPage == null)
+                                mainPage = Application.Current.MainPage as MainPage;
+                            mainPage.HandleFinishedAd();
                         }
                     };
                     AdRequest.Builder adRequestBuilder = new AdRequest.Builder();
-                    AdInterstitial.AdListener = adListener1;
-                    AdInterstitial.LoadAd(adRequestBuilder.Build());
+                    interstitialAd.AdListener = adListener;
+                    interstitialAd.LoadAd(adRequestBuilder.Build());
                     return Task.WhenAny(displayTask.Task);
                     
                 }
@@ -104,11 +104,11 @@ namespace VGamepad.Droid
 
         public class AdVideoListener : Java.Lang.Object, IRewardedVideoAdListener
         {
-            private readonly IRewardedVideoAd _interstitialAd;
+            private readonly IRewardedVideoAd _rewardedVideoAd;
 
-            public AdVideoListener(IRewardedVideoAd interstitialAd)
+            public AdVideoListener(IRewardedVideoAd rewardedVideoAd)
             {
-                _interstitialAd = interstitialAd;
+                _rewardedVideoAd = rewardedVideoAd;
             }
 
             public Action AdLoaded { get; set; }
@@ -119,9 +119,9 @@ namespace VGamepad.Droid
 
             public void OnRewardedVideoAdLoaded()
             {
-                if (_interstitialAd.IsLoaded)
+                if (_rewardedVideoAd.IsLoaded)
                 {
-                    _interstitialAd.Show();
+                    _rewardedVideoAd.Show();
                 }
 
                 AdLoaded?.Invoke();

@@ -14,7 +14,7 @@ namespace VGamepad.Droid
     public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         Android.OS.PowerManager.WakeLock wakeLock;
-        MainPage obj = null;
+        MainPage mainPage = null;
         DateTime? wentToSleep = null;
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -79,16 +79,16 @@ namespace VGamepad.Droid
                     wakeLock = pm.NewWakeLock(WakeLockFlags.Full, "My Lock");
                     wakeLock.Acquire();
                 }
-                if (obj == null)
-                    obj = Xamarin.Forms.Application.Current.MainPage as MainPage;
-                obj?.WakeUp(true);
+                if (mainPage == null)
+                    mainPage = Xamarin.Forms.Application.Current.MainPage as MainPage;
+                mainPage?.WakeUp(true);
                 if (wentToSleep != null)
                 {
 
                     TimeSpan ts = DateTime.Now.Subtract((DateTime)wentToSleep);
                     if (ts.TotalSeconds > 80)
                     {
-                        obj?.ShowAds();
+                        mainPage?.ShowAds();
                     }
                 }
 
@@ -113,16 +113,16 @@ namespace VGamepad.Droid
             try
             {
                 wentToSleep = DateTime.Now;
-                if (obj == null)
-                    obj = Xamarin.Forms.Application.Current.MainPage as MainPage;
-                obj?.WakeUp(true);
+                if (mainPage == null)
+                    mainPage = Xamarin.Forms.Application.Current.MainPage as MainPage;
+                mainPage?.WakeUp(true);
                 if (wentToSleep != null)
                 {
 
                     TimeSpan ts = DateTime.Now.Subtract((DateTime)wentToSleep);
                     if (ts.TotalSeconds > 80)
                     {
-                        obj?.ShowAds();
+                        mainPage?.ShowAds();
                     }
                 }
                 if (wakeLock == null || !wakeLock.IsHeld)
@@ -141,9 +141,9 @@ namespace VGamepad.Droid
 
             try
             {
-                if (obj == null)
-                    obj = Xamarin.Forms.Application.Current.MainPage as MainPage;
-                obj?.WakeUp(true);
+                if (mainPage == null)
+                    mainPage = Xamarin.Forms.Application.Current.MainPage as MainPage;
+                mainPage?.WakeUp(true);
                 
                 if (wentToSleep != null)
                 {
@@ -151,7 +151,7 @@ namespace VGamepad.Droid
                     TimeSpan ts = DateTime.Now.Subtract((DateTime)wentToSleep);
                     if (ts.TotalSeconds > 80)
                     {
-                        obj?.ShowAds();
+                        mainPage?.ShowAds();
                     }
                 }
                 if (wakeLock == null || !wakeLock.IsHeld)
@@ -169,9 +169,9 @@ namespace VGamepad.Droid
             try
             {
                 wentToSleep = DateTime.Now;
-                if (obj == null)
-                    obj = Xamarin.Forms.Application.Current.MainPage as MainPage;
-                obj?.Sleep(true);
+                if (mainPage == null)
+                    mainPage = Xamarin.Forms.Application.Current.MainPage as MainPage;
+                mainPage?.Sleep(true);
                 wakeLock.Release();
             }
             catch { }
@@ -182,9 +182,9 @@ namespace VGamepad.Droid
             try
             {
                 wentToSleep = DateTime.Now;
-                if (obj == null)
-                    obj = Xamarin.Forms.Application.Current.MainPage as MainPage;
-                obj?.Sleep(true);
+                if (mainPage == null)
+                    mainPage = Xamarin.Forms.Application.Current.MainPage as MainPage;
+                mainPage?.Sleep(true);
                 wakeLock.Release();
             }
             catch { }
@@ -195,9 +195,9 @@ namespace VGamepad.Droid
             try
             {
                 wentToSleep = DateTime.Now;
-                if (obj == null)
-                    obj = Xamarin.Forms.Application.Current.MainPage as MainPage;
-                obj?.Sleep(true);
+                if (mainPage == null)
+                    mainPage = Xamarin.Forms.Application.Current.MainPage as MainPage;
+                mainPage?.Sleep(true);
                 wakeLock.Release();
             }
             catch { }

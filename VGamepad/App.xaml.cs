@@ -16,16 +16,16 @@ namespace VGamepad
         protected override void OnStart() {}
 
         System.DateTime? wentToSleep;
-        MainPage obj = null;
+        MainPage mainPage = null;
 
         protected override void OnSleep()
         {
             try
             {
                 wentToSleep = System.DateTime.Now;
-                if (obj == null)
-                    obj = Current.MainPage as MainPage;
-                obj?.Sleep(false);
+                if (mainPage == null)
+                    mainPage = Current.MainPage as MainPage;
+                mainPage?.Sleep(false);
             }
             catch { }
         }
@@ -34,12 +34,12 @@ namespace VGamepad
         {
             try
             {
-                if (obj == null)
-                    obj = Current.MainPage as MainPage;
+                if (mainPage == null)
+                    mainPage = Current.MainPage as MainPage;
                 if (wentToSleep != null)
                     if (System.DateTime.Now.Subtract((System.DateTime)wentToSleep).TotalSeconds > 80)
-                        obj?.ShowAds();
-                obj?.WakeUp(false);
+                        mainPage?.ShowAds();
+                mainPage?.WakeUp(false);
             }
             catch { }
         }

@@ -780,8 +780,8 @@ namespace VGamepad
         private void Button_Clicked(object sender, EventArgs e)
         {
             lastInteracted = DateTime.Now;
-            button = (Button)sender;
-            if (reArrange && button.Text != "SettingButton" && button.Text != "Guide")
+            clickedButton = (Button)sender;
+            if (reArrange && clickedButton.Text != "SettingButton" && clickedButton.Text != "Guide")
             {
                 SaveCustomCoordinates(false);
                 UnselectButtons();
@@ -793,16 +793,16 @@ namespace VGamepad
                 selectedButton.BackgroundColor = color;
                 return;
             }
-            TriggerButtonClick(button, true);
+            TriggerButtonClick(clickedButton, true);
         }
         private void Button_Pressed(object sender, EventArgs e)
         {
-            button2 = (Button)sender;
+            heldButton = (Button)sender;
             lastInteracted = DateTime.Now;
-            StartCommunicating("pressed:" + button2.Text);
+            StartCommunicating("pressed:" + heldButton.Text);
             PlayClickAsync();
             GiveFeedback();
-            HighlightButton(button2);
+            HighlightButton(heldButton);
             PersistAds();
         }
         private void PersistAds()
@@ -821,7 +821,7 @@ namespace VGamepad
                                 nextAd = "reward";
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    ShowInterstitialAdsButton(true, button2);
+                                    ShowInterstitialAdsButton(true, heldButton);
                                 });
                             }
                             else
@@ -829,7 +829,7 @@ namespace VGamepad
                                 nextAd = "interstitial";
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    ShowInterstitialAdsButton(false, button2);
+                                    ShowInterstitialAdsButton(false, heldButton);
                                 });
                             }
                             Task.Delay(1500).Wait();
@@ -983,14 +983,14 @@ namespace VGamepad
             {
             }
         }
-        private async void OnCanvasViewPaintSurfaceAsync(object sender, SKPaintSurfaceEventArgs args1)
+        private async void OnCanvasViewPaintSurfaceAsync(object sender, SKPaintSurfaceEventArgs e)
         {
-            args = args1;
+            args = e;
             await drawGaugeAsync();
         }
-        private async void OnCanvasViewPaintSurfaceAsync2(object sender, SKPaintSurfaceEventArgs args1)
+        private async void OnCanvasViewPaintSurfaceAsync2(object sender, SKPaintSurfaceEventArgs e)
         {
-            args = args1;
+            args = e;
             await drawGauge2Async();
         }
         private void sliderValueChanged(object sender, ValueChangedEventArgs args)

@@ -19,34 +19,34 @@ namespace VGamepad
                 canvas.Clear();
 
                 int centerX = info.Width / 2;
-                float poi1 = progressUtils.getFactoredHeight(uPadding);
-                float poi2 = progressUtils.getFactoredHeight(side);
-                int poi3 = (int)(centerX - poi2);
-                int poi4 = (int)(poi2 - poi2 + poi1);
-                int poi5 = (int)(centerX + poi2);
-                int poi6 = (int)(poi2 + poi2 + poi1);
+                float topPadding = progressUtils.getFactoredHeight(uPadding);
+                float radius = progressUtils.getFactoredHeight(side);
+                int left = (int)(centerX - radius);
+                int top = (int)topPadding;
+                int right = (int)(centerX + radius);
+                int bottom = (int)(radius + radius + topPadding);
 
-                SKPaint paintE = new SKPaint
+                SKPaint emptyPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Transparent.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKPaint paintP = new SKPaint
+                SKPaint progressPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Red.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKRect rect = new SKRect(poi3, poi4, poi5, poi6);
+                SKRect rect = new SKRect(left, top, right, bottom);
                 SKPath path = new SKPath();
                 path.AddArc(rect, startAngle, sweepAngle);
-                canvas.DrawPath(path, paintE);
+                canvas.DrawPath(path, emptyPaint);
                 SKPath path2 = new SKPath();
                 path2.AddArc(rect, startAngle, (float)sweepAngleSlider2.Value);
-                canvas.DrawPath(path2, paintP);
+                canvas.DrawPath(path2, progressPaint);
             }
             catch
             {
@@ -65,34 +65,34 @@ namespace VGamepad
                 canvas.Clear();
 
                 int centerX = info.Width / 2;
-                float poi1 = progressUtils.getFactoredHeight(uPadding);
-                float poi2 = progressUtils.getFactoredHeight(side);
-                int poi3 = (int)(centerX - poi2);
-                int poi4 = (int)(poi2 - poi2 + poi1);
-                int poi5 = (int)(centerX + poi2);
-                int poi6 = (int)(poi2 + poi2 + poi1);
+                float topPadding = progressUtils.getFactoredHeight(uPadding);
+                float radius = progressUtils.getFactoredHeight(side);
+                int left = (int)(centerX - radius);
+                int top = (int)topPadding;
+                int right = (int)(centerX + radius);
+                int bottom = (int)(radius + radius + topPadding);
 
-                SKPaint paintE = new SKPaint
+                SKPaint emptyPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Transparent.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKPaint paintP = new SKPaint
+                SKPaint progressPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Red.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKRect rect = new SKRect(poi3, poi4, poi5, poi6);
+                SKRect rect = new SKRect(left, top, right, bottom);
                 SKPath path = new SKPath();
                 path.AddArc(rect, startAngle, sweepAngle);
-                canvas.DrawPath(path, paintE);
+                canvas.DrawPath(path, emptyPaint);
                 SKPath path2 = new SKPath();
                 path2.AddArc(rect, startAngle, (float)sweepAngleSlider1.Value);
-                canvas.DrawPath(path2, paintP);
+                canvas.DrawPath(path2, progressPaint);
             }
             catch
             {

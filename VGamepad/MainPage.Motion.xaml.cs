@@ -74,7 +74,7 @@ namespace VGamepad
                 up = "U";
                 down = "D";
                 reverse = true;
-                magicNumber = xAxisOnly ? 0 : -1;
+                rollDirection = xAxisOnly ? 0 : -1;
                 Application.Current.Properties.Remove("Reverse");
                 Application.Current.Properties.Add("Reverse", reverse);
                 await Application.Current.SavePropertiesAsync();
@@ -85,9 +85,9 @@ namespace VGamepad
                 down = "U";
                 reverse = false;
                 if (xAxisOnly)
-                    magicNumber = 0;
+                    rollDirection = 0;
                 else
-                    magicNumber = 1;
+                    rollDirection = 1;
                 Application.Current.Properties.Remove("Reverse");
                 Application.Current.Properties.Add("Reverse", reverse);
                 await Application.Current.SavePropertiesAsync();
@@ -99,7 +99,7 @@ namespace VGamepad
             if (XaxisSwitch.IsToggled)
             {
                 xAxisOnly = true;
-                magicNumber = 0;
+                rollDirection = 0;
                 XAxisOnly(true);
                 Application.Current.Properties.Remove("xAxisOnly");
                 Application.Current.Properties.Add("xAxisOnly", xAxisOnly);
@@ -109,9 +109,9 @@ namespace VGamepad
             {
                 xAxisOnly = false;
                 if (reverse)
-                    magicNumber = -1;
+                    rollDirection = -1;
                 else
-                    magicNumber = 1;
+                    rollDirection = 1;
                 XAxisOnly(false);
                 Application.Current.Properties.Remove("xAxisOnly");
                 Application.Current.Properties.Add("xAxisOnly", xAxisOnly);
@@ -173,9 +173,9 @@ namespace VGamepad
             Accelerometer.Stop();
             CrossDeviceSensors.Current.Accelerometer.StopReading();
             if (Device.RuntimePlatform == Device.Android)
-                Accelerometer.ReadingChanged -= Joy1Android;
+                Accelerometer.ReadingChanged -= JoyMotionAndroid;
             else
-                CrossDeviceSensors.Current.Accelerometer.OnReadingChanged -= Joy1IOS;
+                CrossDeviceSensors.Current.Accelerometer.OnReadingChanged -= JoyMotionIOS;
             JoystickControl.StickPosition = "center";
             currentJoyMotion = null;
             Joy1MotionSwitch.IsToggled = false;
@@ -248,9 +248,9 @@ namespace VGamepad
             Accelerometer.Stop();
             CrossDeviceSensors.Current.Accelerometer.StopReading();
             if (Device.RuntimePlatform == Device.Android)
-                Accelerometer.ReadingChanged -= Joy1Android;
+                Accelerometer.ReadingChanged -= JoyMotionAndroid;
             else
-                CrossDeviceSensors.Current.Accelerometer.OnReadingChanged -= Joy1IOS;
+                CrossDeviceSensors.Current.Accelerometer.OnReadingChanged -= JoyMotionIOS;
             JoystickControl2.StickPosition = "center";
             currentJoyMotion = null;
             Joy2MotionSwitch.IsToggled = false;
@@ -281,18 +281,18 @@ namespace VGamepad
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    Accelerometer.ReadingChanged += Joy1Android;
+                    Accelerometer.ReadingChanged += JoyMotionAndroid;
                     Accelerometer.Start(SensorSpeed.Game);
                 }
                 else
                 {
-                    CrossDeviceSensors.Current.Accelerometer.OnReadingChanged += Joy1IOS;
+                    CrossDeviceSensors.Current.Accelerometer.OnReadingChanged += JoyMotionIOS;
                     CrossDeviceSensors.Current.Accelerometer.StartReading();
                 }
             }
         }
 
-        private void Joy1IOS(object sender, Plugin.DeviceSensors.Shared.DeviceSensorReadingEventArgs<Plugin.DeviceSensors.Shared.VectorReading> a)
+        private void JoyMotionIOS(object sender, Plugin.DeviceSensors.Shared.DeviceSensorReadingEventArgs<Plugin.DeviceSensors.Shared.VectorReading> a)
         {
             if (!motionControl && !reArrange)
             {
@@ -300,7 +300,7 @@ namespace VGamepad
                 {
                     pitch = Convert.ToInt32(-Math.Atan2(a.Reading.Y, Math.Sqrt(a.Reading.X * a.Reading.X + a.Reading.Z * a.Reading.Z)) * joyXSensitivity / Math.PI);
                     roll = Convert.ToInt32(Math.Atan2(a.Reading.X, Math.Sqrt(a.Reading.Y * a.Reading.Y + a.Reading.Z * a.Reading.Z)) * joySensitivity / Math.PI);
-                    roll = (roll + center) * magicNumber;
+                    roll = (roll + center) * rollDirection;
                     currentJoyMotion.StickPosition = pitch + "," + roll;
                 }
                 catch
@@ -310,7 +310,7 @@ namespace VGamepad
             }
         }
 
-        private void Joy1Android(object sender, AccelerometerChangedEventArgs a)
+        private void JoyMotionAndroid(object sender, AccelerometerChangedEventArgs a)
         {
             if (!motionControl && !reArrange)
             {
@@ -318,7 +318,7 @@ namespace VGamepad
                 {
                     pitch = Convert.ToInt32(Math.Atan2(a.Reading.Acceleration.Y, Math.Sqrt(a.Reading.Acceleration.X * a.Reading.Acceleration.X + a.Reading.Acceleration.Z * a.Reading.Acceleration.Z)) * joyXSensitivity / Math.PI);
                     roll = Convert.ToInt32(Math.Atan2(-a.Reading.Acceleration.X, Math.Sqrt(a.Reading.Acceleration.Y * a.Reading.Acceleration.Y + a.Reading.Acceleration.Z * a.Reading.Acceleration.Z)) * joySensitivity / Math.PI);
-                    roll = (roll + androidCenter) * magicNumber;
+                    roll = (roll + androidCenter) * rollDirection;
                     currentJoyMotion.StickPosition = pitch + "," + roll;
                 }
                 catch

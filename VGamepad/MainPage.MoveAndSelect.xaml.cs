@@ -394,7 +394,7 @@ namespace VGamepad
                 selectedCanvas.BackgroundColor = color;
             }
         }
-        private void PressControleSelected(int v)
+        private void PressureControlSelected(int v)
         {
             if (reArrange)
             {

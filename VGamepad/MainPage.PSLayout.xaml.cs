@@ -322,27 +322,27 @@ namespace VGamepad
             glowing = true;
             Task.Run(() =>
             {
-                value1 = 0;
-                isIncrease = false;
+                glowOpacity = 0;
+                glowIncreasing = false;
                 while (true)
                 {
-                    var opacity = value1;
+                    var opacity = glowOpacity;
                     Device.BeginInvokeOnMainThread(() => frame.Opacity = opacity);
-                    if (value1 < 0.1)
+                    if (glowOpacity < 0.1)
                     {
-                        isIncrease = true;
+                        glowIncreasing = true;
                     }
-                    else if (value1 > 1)
+                    else if (glowOpacity > 1)
                     {
-                        isIncrease = false;
+                        glowIncreasing = false;
                     }
-                    if (!isIncrease)
+                    if (!glowIncreasing)
                     {
-                        value1 -= 0.1;
+                        glowOpacity -= 0.1;
                     }
                     else
                     {
-                        value1 += 0.1;
+                        glowOpacity += 0.1;
                     }
                     Task.Delay(100).Wait();
                 }

@@ -34,11 +34,11 @@ namespace VGamepad
                 {
                     if (controlName == "PressureControl2")
                     {
-                        PressControleSelected(2);
+                        PressureControlSelected(2);
                     }
                     else
                     {
-                        PressControleSelected(1);
+                        PressureControlSelected(1);
                     }
                 }
             }
@@ -71,18 +71,18 @@ namespace VGamepad
         {
             if (MyLayout.IsVisible)
             {
-                HideMylaout();
+                HideMyLayout();
             }
             else
             {
-                ShowMylaout();
+                ShowMyLayout();
             }
         }
 
         private void Sticks_Clicked(object sender, EventArgs e)
         {
             StickGallery.IsVisible = true;
-            ShowSticklaout();
+            ShowStickLayout();
         }
     }
 }

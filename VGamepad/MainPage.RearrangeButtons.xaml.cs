@@ -153,7 +153,7 @@ namespace VGamepad {
             }
         }
 
-        private async void ChangeToPSBlack(object sender, EventArgs e)
+        private async void ChangeToPSGold(object sender, EventArgs e)
         {
             ForceShowAds();
             ChangeBackground("PSGold.png");

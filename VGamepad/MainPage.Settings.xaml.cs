@@ -340,7 +340,7 @@ namespace VGamepad
             }
         }
 
-        internal void ShowMylaout()
+        internal void ShowMyLayout()
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -349,7 +349,7 @@ namespace VGamepad
             });
         }
 
-        internal void HideMylaout()
+        internal void HideMyLayout()
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -358,7 +358,7 @@ namespace VGamepad
             });
         }
 
-        internal void ShowSticklaout()
+        internal void ShowStickLayout()
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -367,7 +367,7 @@ namespace VGamepad
             });
         }
 
-        internal void HideSticklaout()
+        internal void HideStickLayout()
         {
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -40,13 +40,13 @@ namespace VGamepad
 		
 		void RTButton_Pressed(object sender, EventArgs e)
 		{
-			button2 = (Button)sender;
+			heldButton = (Button)sender;
 			lastInteracted = DateTime.Now;
 			if ((Device.RuntimePlatform == Device.Android) || (Device.RuntimePlatform == Device.iOS && !player.ForceEnabled()))
 			{
-				StartCommunicating("pressed:" + button2.Text);
+				StartCommunicating("pressed:" + heldButton.Text);
 			}
-			button2.BackgroundColor = Color.LightYellow;
+			heldButton.BackgroundColor = Color.LightYellow;
 			PersistAds();
 		}
 
@@ -69,18 +69,18 @@ namespace VGamepad
 				button5.BackgroundColor = Color.Transparent;
 			}
 			
-			PressControleSelected(1);
+			PressureControlSelected(1);
 		}
 
 		void LTButton_Pressed(object sender, EventArgs e)
 		{
-			button2 = (Button)sender;
+			heldButton = (Button)sender;
 			lastInteracted = DateTime.Now;
 			if ((Device.RuntimePlatform == Device.Android) || (Device.RuntimePlatform == Device.iOS && !player.ForceEnabled()))
 			{
-				StartCommunicating("pressed:" + button2.Text);
+				StartCommunicating("pressed:" + heldButton.Text);
 			}
-			button2.BackgroundColor = Color.LightYellow;
+			heldButton.BackgroundColor = Color.LightYellow;
 			PersistAds();
 		}
 		void LTButton_Released(object sender, EventArgs e)
@@ -102,7 +102,7 @@ namespace VGamepad
 				button4.BackgroundColor = Color.Transparent;
 			}
 			
-			PressControleSelected(2);
+			PressureControlSelected(2);
 		}
 	}
 }

@@ -142,8 +142,8 @@ namespace VGamepad
 		bool continuousTouch = true;  //For double click
 		string lastReleasedButton = "";  //For double click
 		string lastUnHighlightedButton = "";  //For double click
-		object AdvertizeContiousTouchObject;
-		bool advertizeContiousTouch = false;
+		object advertiseContinuousTouchObject;
+		bool advertiseContinuousTouch = false;
 		object continuousTouchObject;
 		object warnLatestUpdateObject;
 		object guidedObject;
@@ -166,17 +166,17 @@ namespace VGamepad
 		short reshowAds = 50;
 		DateTime lastInteracted;
 
-		Button button;
+		Button clickedButton;
 
-		Button button2;
+		Button heldButton;
 		Button button3;
-		double force, value1;
-		bool isIncrease;
+		double force, glowOpacity;
+		bool glowIncreasing;
 		Button button4;  //To temporarily hold a centertap button subjected to a change in reference grid
 
 		Button pressedButton;  //To get pressed button.
 
-		int magicNumber = 1;
+		int rollDirection = 1;
 		double delta = 580;
 		double delta2 = 550;
 
@@ -379,14 +379,14 @@ namespace VGamepad
 
 				Device.StartTimer(TimeSpan.FromSeconds(15), () =>
 				{
-					Application.Current.Properties.TryGetValue("AdvertizeContiousTouch", out AdvertizeContiousTouchObject);
-					if (AdvertizeContiousTouchObject != null)
+					Application.Current.Properties.TryGetValue("AdvertizeContiousTouch", out advertiseContinuousTouchObject);
+					if (advertiseContinuousTouchObject != null)
 					{
-						advertizeContiousTouch = (bool)AdvertizeContiousTouchObject;
+						advertiseContinuousTouch = (bool)advertiseContinuousTouchObject;
 					}
 					else
 					{
-						AdvertizeContiousTouch();
+						AdvertiseContinuousTouch();
 					}
 					return false;
 				});
@@ -480,15 +480,15 @@ namespace VGamepad
 			await Application.Current.SavePropertiesAsync();
 		}
 
-		private void AdvertizeContiousTouch()
+		private void AdvertiseContinuousTouch()
 		{
-			if (!advertizeContiousTouch)
+			if (!advertiseContinuousTouch)
 			{
-				AdvertizeContiousTouchAlert();
+				AdvertiseContinuousTouchAlert();
 			}
 		}
 
-		private async void AdvertizeContiousTouchAlert()
+		private async void AdvertiseContinuousTouchAlert()
 		{
 			await ShowAlertAsync("You can now continuously touch " + (ps ? "'Triangle Cross Square Circle'" : "'A B X Y'") + " buttons in any direction and improve your gaming experience.", "Continuous Touch");
 

@@ -176,14 +176,14 @@ namespace VGamepad.Droid.CustomRenderers
             _updateValues?.Invoke(state, key);
         }
 
-        private bool NumberInRange(int item1, int newLeft)
+        private bool NumberInRange(int expected, int actual)
         {
-            return (CloseEnoughForMe(item1, newLeft));
+            return (CloseEnoughForMe(expected, actual));
         }
 
-        private bool CloseEnoughForMe(int value1, int value2)
+        private bool CloseEnoughForMe(int expected, int actual)
         {
-            return (Math.Abs((value1 - value2)) <= acceptableDifference);
+            return (Math.Abs((expected - actual)) <= acceptableDifference);
         }
 
         public void AddTouchListener(Action<string, string> updateValues)

@@ -17,7 +17,7 @@ namespace VGamepad.Tests
                 -Math.Sin(r) * g, Math.Cos(r) * Math.Sin(p) * g, Math.Cos(r) * Math.Cos(p) * g);
         }
 
-        // For Joy1Android: atan2(y, sqrt(x² + z²)) = 30° and atan2(-x, sqrt(y² + z²)) = 0°; at sensitivity 0 the stick
+        // For JoyMotionAndroid: atan2(y, sqrt(x² + z²)) = 30° and atan2(-x, sqrt(y² + z²)) = 0°; at sensitivity 0 the stick
         // goes to pitch 30° * 340 / 180 = 57 and roll (0 + 65) * magic number.
         const string TiltForward = "tilt 0 4.9033 8.4928";
 
