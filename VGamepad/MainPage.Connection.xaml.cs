@@ -53,45 +53,45 @@ namespace VGamepad
                         {
                             ShowConnectedLED(false);
                             Connect();
-                            StartCommunicating($"released:allall");
+                            StartCommunicating("released:allall");
                             Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(1000), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(1500), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(2000), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(2500), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(3000), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(3500), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                             Device.StartTimer(TimeSpan.FromMilliseconds(4000), () =>
                             {
-                                StartCommunicating($"released:allall");
+                                StartCommunicating("released:allall");
                                 return false;
                             });
                         });
@@ -128,7 +128,7 @@ namespace VGamepad
                     joyOnMotion = "2";
                     TurnOffJoy2MotionTemp();
                 }
-                StartCommunicating($"released:allall");
+                StartCommunicating("released:allall");
             }
             catch
             {
@@ -644,7 +644,7 @@ namespace VGamepad
         {
             if (RedLED.IsVisible == true)
             {
-                StartCommunicating($"released:allall");
+                StartCommunicating("released:allall");
             }
         }
 

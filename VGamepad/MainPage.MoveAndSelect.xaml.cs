@@ -20,8 +20,7 @@ namespace VGamepad
             {
                 ArrangeInfo.IsVisible = false;
                 ArrangeInfo2.IsVisible = false;
-                Button bu = (Button)moveButton;
-                switch (bu.ClassId)
+                switch (moveButton.ClassId)
                 {
                     case "UP":
                         var startBounds = selectedButton.Bounds;
@@ -76,8 +75,7 @@ namespace VGamepad
             {
                 ArrangeInfo.IsVisible = false;
                 ArrangeInfo2.IsVisible = false;
-                Button bu = (Button)moveButton;
-                switch (bu.ClassId)
+                switch (moveButton.ClassId)
                 {
                     case "UP":
                         var startBounds = selectedCanvas.Bounds;
@@ -287,8 +285,7 @@ namespace VGamepad
             {
                 ArrangeInfo.IsVisible = false;
                 ArrangeInfo2.IsVisible = false;
-                Button bu = (Button)moveButton;
-                switch (bu.ClassId)
+                switch (moveButton.ClassId)
                 {
                     case "UP":
                         var startBounds = selectedTouchButton.Bounds;
@@ -323,8 +320,7 @@ namespace VGamepad
             {
                 ArrangeInfo.IsVisible = false;
                 ArrangeInfo2.IsVisible = false;
-                Button bu = (Button)moveButton;
-                switch (bu.ClassId)
+                switch (moveButton.ClassId)
                 {
                     case "UP":
                         var startBounds = selectedJoystick.Bounds;

@@ -240,7 +240,7 @@ namespace VGamepad
 
         private Rectangle GetAbsBounds(View element)
         {
-            return new Rectangle(Convert.ToDouble(element.Bounds.X) / (screenWidth - Convert.ToDouble(element.Width)), Convert.ToDouble(element.Bounds.Y) / (screenHeight - Convert.ToDouble(element.Height)), -1, -1);
+            return new Rectangle(element.Bounds.X / (screenWidth - element.Width), element.Bounds.Y / (screenHeight - element.Height), -1, -1);
         }
 
         private void ShowHideGuide(bool visible)

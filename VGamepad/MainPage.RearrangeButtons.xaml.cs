@@ -209,7 +209,7 @@ namespace VGamepad {
                 return;
             }
 
-            moveButton = sender;
+            moveButton = (Button)sender;
 
             loopTimer.Enabled = true;
 

@@ -19,8 +19,8 @@ namespace VGamepad
                 if (left)
                 {
                     var leftnewLocation = new Rectangle(
-                        JoystickControl.Bounds.X / (screenWidth - Convert.ToDouble(JoystickControl.Bounds.Width)) + (JoystickControl.Bounds.Width / delta),
-                        Convert.ToDouble(JoystickControl.Bounds.Y) / (screenHeight - Convert.ToDouble(JoystickControl.Bounds.Height)) - (JoystickControl.Bounds.Height / delta),
+                        JoystickControl.Bounds.X / (screenWidth - JoystickControl.Bounds.Width) + (JoystickControl.Bounds.Width / delta),
+                        JoystickControl.Bounds.Y / (screenHeight - JoystickControl.Bounds.Height) - (JoystickControl.Bounds.Height / delta),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize
                         );
@@ -31,8 +31,8 @@ namespace VGamepad
                 if (right)
                 {
                     var rightnewLocation = new Rectangle(
-                        JoystickControl2.Bounds.X / (screenWidth - Convert.ToDouble(JoystickControl2.Bounds.Width)) - (JoystickControl2.Bounds.Width / delta2),
-                        Convert.ToDouble(JoystickControl2.Bounds.Y) / (screenHeight - Convert.ToDouble(JoystickControl2.Bounds.Height)) - (JoystickControl2.Bounds.Height / delta2),
+                        JoystickControl2.Bounds.X / (screenWidth - JoystickControl2.Bounds.Width) - (JoystickControl2.Bounds.Width / delta2),
+                        JoystickControl2.Bounds.Y / (screenHeight - JoystickControl2.Bounds.Height) - (JoystickControl2.Bounds.Height / delta2),
                         AbsoluteLayout.AutoSize,
                         AbsoluteLayout.AutoSize
                     );

@@ -91,7 +91,7 @@ namespace VGamepad
 
 		System.Timers.Timer loopTimer;
 		Regex regex = new Regex("(?:[^a-z0-9 ]|(?<=['\"])s)", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
-		object moveButton;
+		Button moveButton;
 		string interstitialAdId;
 		bool showAds = true;
 		int even = 0;  //To control the vibration again for joysticks of center-tap was activated.

@@ -57,7 +57,7 @@ namespace VGamepad.Droid.CustomRenderers
         private void SetContent(Context context)
         {
             var inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
-            inflater.Inflate((int)Resource.Xml.touch_layout, this);
+            inflater.Inflate(Resource.Xml.touch_layout, this);
 
             this.SetMinimumWidth(100);
             this.SetMinimumHeight(100);
