@@ -14,8 +14,8 @@ namespace VGamepad
 				screenHeight = App.Current.MainPage.Height;
 				ratio = screenWidth/ screenHeight;
 				if(Device.RuntimePlatform == "iOS"){
-					AbsoluteLayout.SetLayoutBounds(this.GreenLED, new Rectangle(0.468,0.006, -1, -1));
-					AbsoluteLayout.SetLayoutBounds(this.RedLED, new Rectangle(0.468,0.006, -1, -1));
+					AbsoluteLayout.SetLayoutBounds(this.GreenLED, new Rectangle(0.468,0.006, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+					AbsoluteLayout.SetLayoutBounds(this.RedLED, new Rectangle(0.468,0.006, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 				}
 				if(ratio > 1.6 && Device.RuntimePlatform == "iOS") {
 					if(!fromReset){
@@ -46,35 +46,35 @@ namespace VGamepad
 						ResetButton.FontSize = 14;
 						ResetButton.Padding = 5;
 						
-						AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.592, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.34, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.03, 0.15, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.7, 0.89, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.592, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.34, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.03, 0.15, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.7, 0.89, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 						MoveJoyCenterButtons(true, true);
-						AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.87, 0.983, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.95, 0.981, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(B, new Rectangle(.975, 0.26, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.868, 0.48, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.87, .04, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.765, 0.258, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(.585, 0.27, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.585, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.34, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.34, 0.27, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.239, 0.907, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.87, 0.983, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.95, 0.981, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(B, new Rectangle(.975, 0.26, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.868, 0.48, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.87, .04, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.765, 0.258, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(.585, 0.27, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.585, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.34, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.34, 0.27, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.239, 0.907, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 					}else{
 						SettingLayout.Padding = new Thickness(5,5,0,0);
-						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.02, 0.15, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.71, 0.89, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.02, 0.15, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.71, 0.89, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 						MoveJoyCenterButtons(true, true);
 						
-						AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.59, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.33, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.237, 0.900, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.59, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.33, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.237, 0.900, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 					}
 				}else {
 					if(!fromReset){
@@ -99,35 +99,35 @@ namespace VGamepad
 					}
 					if(ratio > 2){
 						SettingLayout.Padding = new Thickness(3,7,0,3);
-							AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, -1, -1));
-							AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.592, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.34, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.03, 0.15, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.7, 0.89, -1, -1));
+							AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+							AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.592, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.34, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.03, 0.15, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.7, 0.89, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 						MoveJoyCenterButtons(true, true);
-						AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.87, 0.983, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.95, 0.981, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(B, new Rectangle(.975, 0.26, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.868, 0.48, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.87, .04, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.765, 0.258, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(.585, 0.27, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.585, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.34, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.34, 0.27, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.239, 0.907, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.87, 0.983, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.95, 0.981, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(B, new Rectangle(.975, 0.26, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.868, 0.48, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.87, .04, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.765, 0.258, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(.585, 0.27, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.585, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.34, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.34, 0.27, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.239, 0.907, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 					}else{
 						SettingLayout.Padding = new Thickness(3,7,0,3);
-						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.02, 0.15, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.71, 0.89, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.02, 0.15, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.71, 0.89, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 						MoveJoyCenterButtons(true, true);
 						
-						AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.59, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.33, .015, -1, -1));
-						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.237, 0.900, -1, -1));
+						AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.59, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.33, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.59, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.33, .015, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+						AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.237, 0.900, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 					}
 				}
 				ChangeBackground(controllerTheme.ToString());

@@ -446,7 +446,7 @@ namespace VGamepad
             int diffY = (int)(Math.Abs(Y.Bounds.Top - A.Bounds.Top) + (Device.RuntimePlatform == Device.Android ? 60 : 80));
             _XYBAButton.WidthRequest = diffX;
             _XYBAButton.HeightRequest = diffY;
-            AbsoluteLayout.SetLayoutBounds(_XYBAButton, new Rectangle(XBounds.Left + ((BBounds.Left - XBounds.Left) - 0.01), ABounds.Top + 0.01 + (YBounds.Top - ABounds.Top), -1, -1));
+            AbsoluteLayout.SetLayoutBounds(_XYBAButton, new Rectangle(XBounds.Left + ((BBounds.Left - XBounds.Left) - 0.01), ABounds.Top + 0.01 + (YBounds.Top - ABounds.Top), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             _XYBAButton.GiveCoordinates = new List<Rectangle>()
             {
                 Y.Bounds,

@@ -25,28 +25,28 @@ namespace VGamepad
                     case "UP":
                         var startBounds = selectedButton.Bounds;
                         var TargetBound = new Rectangle(startBounds.X, startBounds.Y - changeUnit, startBounds.Width, startBounds.Height);
-                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), -1, -1);
+                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedButton, newbounds);
                         if (noBackground) SetImageOnButton(selectedButton);
                         break;
                     case "Down":
                         var startBoundsD = selectedButton.Bounds;
                         var TargetBoundD = new Rectangle(startBoundsD.X, startBoundsD.Y + changeUnit, startBoundsD.Width, startBoundsD.Height);
-                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), -1, -1);
+                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedButton, newboundsD);
                         if (noBackground) SetImageOnButton(selectedButton);
                         break;
                     case "Left":
                         var startBoundsL = selectedButton.Bounds;
                         var TargetBoundL = new Rectangle(startBoundsL.X - changeUnit, startBoundsL.Y, startBoundsL.Width, startBoundsL.Height);
-                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), -1, -1);
+                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedButton, newboundsL);
                         if (noBackground) SetImageOnButton(selectedButton);
                         break;
                     case "Right":
                         var startBoundsR = selectedButton.Bounds;
                         var TargetBoundR = new Rectangle(startBoundsR.X + changeUnit, startBoundsR.Y, startBoundsR.Width, startBoundsR.Height);
-                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), -1, -1);
+                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedButton, newboundsR);
                         if (noBackground) SetImageOnButton(selectedButton);
                         break;
@@ -80,19 +80,19 @@ namespace VGamepad
                     case "UP":
                         var startBounds = selectedCanvas.Bounds;
                         var TargetBound = new Rectangle(startBounds.X, startBounds.Y - changeUnit, startBounds.Width, startBounds.Height);
-                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), -1, -1);
+                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedCanvas, newbounds);
 
                         if (selectedCanvas.ClassId.Contains("2"))
                         {
                             var startboundsLT = LT.Bounds;
                             var TargetBoundLT = new Rectangle(startboundsLT.X, startboundsLT.Y - changeUnit, startboundsLT.Width, startboundsLT.Height);
-                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), -1, -1);
+                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(LT, newboundsLT);
 
                             var startboundscanvas2 = canvas2.Bounds;
                             var TargetBoundcanvas2 = new Rectangle(startboundscanvas2.X, startboundscanvas2.Y - changeUnit, startboundscanvas2.Width, startboundscanvas2.Height);
-                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), -1, -1);
+                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas2, newboundscanvas2);
 
                             if (noBackground) SetImageOnButton(LT);
@@ -101,12 +101,12 @@ namespace VGamepad
                         {
                             var startboundsRT = RT.Bounds;
                             var TargetBoundRT = new Rectangle(startboundsRT.X, startboundsRT.Y - changeUnit, startboundsRT.Width, startboundsRT.Height);
-                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), -1, -1);
+                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(RT, newboundsRT);
 
                             var startboundscanvas = canvas.Bounds;
                             var TargetBoundcanvas = new Rectangle(startboundscanvas.X, startboundscanvas.Y - changeUnit, startboundscanvas.Width, startboundscanvas.Height);
-                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), -1, -1);
+                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas, newboundscanvas);
 
                             if (noBackground) SetImageOnButton(RT);
@@ -116,19 +116,19 @@ namespace VGamepad
                     case "Down":
                         var startBoundsD = selectedCanvas.Bounds;
                         var TargetBoundD = new Rectangle(startBoundsD.X, startBoundsD.Y + changeUnit, startBoundsD.Width, startBoundsD.Height);
-                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), -1, -1);
+                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedCanvas, newboundsD);
 
                         if (selectedCanvas.ClassId.Contains("2"))
                         {
                             var startboundsLT = LT.Bounds;
                             var TargetBoundLT = new Rectangle(startboundsLT.X, startboundsLT.Y + changeUnit, startboundsLT.Width, startboundsLT.Height);
-                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), -1, -1);
+                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(LT, newboundsLT);
 
                             var startboundscanvas2 = canvas2.Bounds;
                             var TargetBoundcanvas2 = new Rectangle(startboundscanvas2.X, startboundscanvas2.Y + changeUnit, startboundscanvas2.Width, startboundscanvas2.Height);
-                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), -1, -1);
+                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas2, newboundscanvas2);
 
                             if (noBackground) SetImageOnButton(LT);
@@ -137,12 +137,12 @@ namespace VGamepad
                         {
                             var startboundsRT = RT.Bounds;
                             var TargetBoundRT = new Rectangle(startboundsRT.X, startboundsRT.Y + changeUnit, startboundsRT.Width, startboundsRT.Height);
-                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), -1, -1);
+                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(RT, newboundsRT);
 
                             var startboundscanvas = canvas.Bounds;
                             var TargetBoundcanvas = new Rectangle(startboundscanvas.X, startboundscanvas.Y + changeUnit, startboundscanvas.Width, startboundscanvas.Height);
-                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), -1, -1);
+                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas, newboundscanvas);
 
                             if (noBackground) SetImageOnButton(RT);
@@ -152,19 +152,19 @@ namespace VGamepad
                     case "Left":
                         var startBoundsL = selectedCanvas.Bounds;
                         var TargetBoundL = new Rectangle(startBoundsL.X - changeUnit, startBoundsL.Y, startBoundsL.Width, startBoundsL.Height);
-                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), -1, -1);
+                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedCanvas, newboundsL);
 
                         if (selectedCanvas.ClassId.Contains("2"))
                         {
                             var startboundsLT = LT.Bounds;
                             var TargetBoundLT = new Rectangle(startboundsLT.X - changeUnit, startboundsLT.Y, startboundsLT.Width, startboundsLT.Height);
-                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), -1, -1);
+                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(LT, newboundsLT);
 
                             var startboundscanvas2 = canvas2.Bounds;
                             var TargetBoundcanvas2 = new Rectangle(startboundscanvas2.X - changeUnit, startboundscanvas2.Y, startboundscanvas2.Width, startboundscanvas2.Height);
-                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), -1, -1);
+                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas2, newboundscanvas2);
 
                             if (noBackground) SetImageOnButton(LT);
@@ -173,12 +173,12 @@ namespace VGamepad
                         {
                             var startboundsRT = RT.Bounds;
                             var TargetBoundRT = new Rectangle(startboundsRT.X - changeUnit, startboundsRT.Y, startboundsRT.Width, startboundsRT.Height);
-                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), -1, -1);
+                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(RT, newboundsRT);
 
                             var startboundscanvas = canvas.Bounds;
                             var TargetBoundcanvas = new Rectangle(startboundscanvas.X - changeUnit, startboundscanvas.Y, startboundscanvas.Width, startboundscanvas.Height);
-                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), -1, -1);
+                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas, newboundscanvas);
 
                             if (noBackground) SetImageOnButton(RT);
@@ -188,19 +188,19 @@ namespace VGamepad
                     case "Right":
                         var startBoundsR = selectedCanvas.Bounds;
                         var TargetBoundR = new Rectangle(startBoundsR.X + changeUnit, startBoundsR.Y, startBoundsR.Width, startBoundsR.Height);
-                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), -1, -1);
+                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedCanvas, newboundsR);
 
                         if (selectedCanvas.ClassId.Contains("2"))
                         {
                             var startboundsLT = LT.Bounds;
                             var TargetBoundLT = new Rectangle(startboundsLT.X + changeUnit, startboundsLT.Y, startboundsLT.Width, startboundsLT.Height);
-                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), -1, -1);
+                            var newboundsLT = new Rectangle(TargetBoundLT.X / (screenWidth - TargetBoundLT.Width), TargetBoundLT.Y / (screenHeight - TargetBoundLT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(LT, newboundsLT);
 
                             var startboundscanvas2 = canvas2.Bounds;
                             var TargetBoundcanvas2 = new Rectangle(startboundscanvas2.X + changeUnit, startboundscanvas2.Y, startboundscanvas2.Width, startboundscanvas2.Height);
-                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), -1, -1);
+                            var newboundscanvas2 = new Rectangle(TargetBoundcanvas2.X / (screenWidth - TargetBoundcanvas2.Width), TargetBoundcanvas2.Y / (screenHeight - TargetBoundcanvas2.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas2, newboundscanvas2);
 
                             if (noBackground) SetImageOnButton(LT);
@@ -209,12 +209,12 @@ namespace VGamepad
                         {
                             var startboundsRT = RT.Bounds;
                             var TargetBoundRT = new Rectangle(startboundsRT.X + changeUnit, startboundsRT.Y, startboundsRT.Width, startboundsRT.Height);
-                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), -1, -1);
+                            var newboundsRT = new Rectangle(TargetBoundRT.X / (screenWidth - TargetBoundRT.Width), TargetBoundRT.Y / (screenHeight - TargetBoundRT.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(RT, newboundsRT);
 
                             var startboundscanvas = canvas.Bounds;
                             var TargetBoundcanvas = new Rectangle(startboundscanvas.X + changeUnit, startboundscanvas.Y, startboundscanvas.Width, startboundscanvas.Height);
-                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), -1, -1);
+                            var newboundscanvas = new Rectangle(TargetBoundcanvas.X / (screenWidth - TargetBoundcanvas.Width), TargetBoundcanvas.Y / (screenHeight - TargetBoundcanvas.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                             AbsoluteLayout.SetLayoutBounds(canvas, newboundscanvas);
 
                             if (noBackground) SetImageOnButton(RT);
@@ -290,25 +290,25 @@ namespace VGamepad
                     case "UP":
                         var startBounds = selectedTouchButton.Bounds;
                         var TargetBound = new Rectangle(startBounds.X, startBounds.Y - changeUnit, startBounds.Width, startBounds.Height);
-                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), -1, -1);
+                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedTouchButton, newbounds);
                         break;
                     case "Down":
                         var startBoundsD = selectedTouchButton.Bounds;
                         var TargetBoundD = new Rectangle(startBoundsD.X, startBoundsD.Y + changeUnit, startBoundsD.Width, startBoundsD.Height);
-                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), -1, -1);
+                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedTouchButton, newboundsD);
                         break;
                     case "Left":
                         var startBoundsL = selectedTouchButton.Bounds;
                         var TargetBoundL = new Rectangle(startBoundsL.X - changeUnit, startBoundsL.Y, startBoundsL.Width, startBoundsL.Height);
-                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), -1, -1);
+                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedTouchButton, newboundsL);
                         break;
                     case "Right":
                         var startBoundsR = selectedTouchButton.Bounds;
                         var TargetBoundR = new Rectangle(startBoundsR.X + changeUnit, startBoundsR.Y, startBoundsR.Width, startBoundsR.Height);
-                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), -1, -1);
+                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedTouchButton, newboundsR);
                         break;
                     default:
@@ -325,28 +325,28 @@ namespace VGamepad
                     case "UP":
                         var startBounds = selectedJoystick.Bounds;
                         var TargetBound = new Rectangle(startBounds.X, startBounds.Y - changeUnit, startBounds.Width, startBounds.Height);
-                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), -1, -1);
+                        var newbounds = new Rectangle(TargetBound.X / (screenWidth - TargetBound.Width), TargetBound.Y / (screenHeight - TargetBound.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedJoystick, newbounds);
                         MoveJoyCenterButtons(true, true);
                         break;
                     case "Down":
                         var startBoundsD = selectedJoystick.Bounds;
                         var TargetBoundD = new Rectangle(startBoundsD.X, startBoundsD.Y + changeUnit, startBoundsD.Width, startBoundsD.Height);
-                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), -1, -1);
+                        var newboundsD = new Rectangle(TargetBoundD.X / (screenWidth - TargetBoundD.Width), TargetBoundD.Y / (screenHeight - TargetBoundD.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedJoystick, newboundsD);
                         MoveJoyCenterButtons(true, true);
                         break;
                     case "Left":
                         var startBoundsL = selectedJoystick.Bounds;
                         var TargetBoundL = new Rectangle(startBoundsL.X - changeUnit, startBoundsL.Y, startBoundsL.Width, startBoundsL.Height);
-                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), -1, -1);
+                        var newboundsL = new Rectangle(TargetBoundL.X / (screenWidth - TargetBoundL.Width), TargetBoundL.Y / (screenHeight - TargetBoundL.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedJoystick, newboundsL);
                         MoveJoyCenterButtons(true, true);
                         break;
                     case "Right":
                         var startBoundsR = selectedJoystick.Bounds;
                         var TargetBoundR = new Rectangle(startBoundsR.X + changeUnit, startBoundsR.Y, startBoundsR.Width, startBoundsR.Height);
-                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), -1, -1);
+                        var newboundsR = new Rectangle(TargetBoundR.X / (screenWidth - TargetBoundR.Width), TargetBoundR.Y / (screenHeight - TargetBoundR.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
                         AbsoluteLayout.SetLayoutBounds(selectedJoystick, newboundsR);
                         MoveJoyCenterButtons(true, true);
                         break;

@@ -26,47 +26,47 @@ namespace VGamepad
                 {
                     if (ratio > 2)
                     {
-                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.982, 0.3904, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.889, 0.612, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.886, 0.168, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.792, 0.393, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.6502, 0.356, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.648, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.318, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.319, 0.356, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.898, 0.984, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.969, 0.984, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Touchpad, new Rectangle(0.485, 0.105, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.0302, 0.351, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.648, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.318, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.653, 0.085, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.313, 0.085, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.246, 0.93, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.714, 0.93, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.982, 0.3904, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.889, 0.612, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.886, 0.168, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.792, 0.393, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.6502, 0.356, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.648, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.318, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.319, 0.356, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.898, 0.984, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.969, 0.984, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Touchpad, new Rectangle(0.485, 0.105, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.0302, 0.351, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.648, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.318, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.653, 0.085, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.313, 0.085, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.246, 0.93, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.714, 0.93, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         MoveJoyCenterButtons(true, true);
                     }
                     else
                     {
-                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.982, 0.3904, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.889, 0.612, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.886, 0.168, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.792, 0.393, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.6502, 0.356, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.648, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.318, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.319, 0.356, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.9, 0.984, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.975, 0.984, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Touchpad, new Rectangle(0.49, 0.105, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(SettingButton, new Rectangle(0.49, 0.987, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.015, 0.351, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.648, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.318, 0.091, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.653, 0.085, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.313, 0.085, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.246, 0.93, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.72, 0.93, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.982, 0.3904, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.889, 0.612, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.886, 0.168, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.792, 0.393, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.6502, 0.356, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.648, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.318, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.319, 0.356, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.9, 0.984, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.975, 0.984, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Touchpad, new Rectangle(0.49, 0.105, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(SettingButton, new Rectangle(0.49, 0.987, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.015, 0.351, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.648, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.318, 0.091, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.653, 0.085, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.313, 0.085, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.246, 0.93, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.72, 0.93, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         MoveJoyCenterButtons(true, true);
                     }
 
@@ -78,8 +78,8 @@ namespace VGamepad
                         View.HeightRequest = 35;
                         Menu.CornerRadius = 16;
                         View.CornerRadius = 16;
-                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.425, 0.45, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.525, 0.45, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.425, 0.45, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.525, 0.45, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                     }
                     else
                     {
@@ -95,47 +95,47 @@ namespace VGamepad
                 {
                     if (ratio > 2)
                     {
-                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.975, 0.402, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.882, 0.6006, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.884, 0.176, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.785, 0.394, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.65, 0.363, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.646, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.321, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.322, 0.363, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.9, 0.971, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.968, 0.971, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.051, 0.385, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.646, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.321, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.646, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.321, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.255, 0.858, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.706, 0.858, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.975, 0.402, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.882, 0.6006, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.884, 0.176, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.785, 0.394, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.65, 0.363, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.646, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.321, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.322, 0.363, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.9, 0.971, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.968, 0.971, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.051, 0.385, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.646, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.321, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.646, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.321, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.255, 0.858, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.706, 0.858, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         MoveJoyCenterButtons(true, true);
                     }
                     else
                     {
-                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.975, 0.402, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.882, 0.6006, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.884, 0.176, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.785, 0.394, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.65, 0.363, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.646, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.321, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.322, 0.363, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.9, 0.971, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.968, 0.971, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(B, new Rectangle(0.975, 0.402, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(A, new Rectangle(0.882, 0.6006, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Y, new Rectangle(0.884, 0.176, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(X, new Rectangle(0.785, 0.394, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RB, new Rectangle(0.65, 0.363, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(RT, new Rectangle(0.646, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LT, new Rectangle(0.321, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(LB, new Rectangle(0.322, 0.363, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.9, 0.971, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.968, 0.971, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         Navigation.WidthRequest = 150;
                         Navigation.HeightRequest = 150;
-                        AbsoluteLayout.SetLayoutBounds(Touchpad, new Rectangle(0.475, 0.105, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.025, 0.355, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.646, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.321, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.646, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.321, 0.119, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.235, 0.915, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.73, 0.915, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(Touchpad, new Rectangle(0.475, 0.105, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Navigation, new Rectangle(0.025, 0.355, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl, new Rectangle(0.646, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(PressureControl2, new Rectangle(0.321, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas, new Rectangle(0.646, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(canvas2, new Rectangle(0.321, 0.119, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl, new Rectangle(0.235, 0.915, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(JoystickControl2, new Rectangle(0.73, 0.915, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         MoveJoyCenterButtons(true, true);
                     }
 
@@ -147,8 +147,8 @@ namespace VGamepad
                         View.HeightRequest = 35;
                         View.CornerRadius = 16;
                         Menu.CornerRadius = 16;
-                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.425, 0.45, -1, -1));
-                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.525, 0.45, -1, -1));
+                        AbsoluteLayout.SetLayoutBounds(View, new Rectangle(0.425, 0.45, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                        AbsoluteLayout.SetLayoutBounds(Menu, new Rectangle(0.525, 0.45, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                     }
                     else
                     {
@@ -240,7 +240,7 @@ namespace VGamepad
 
         private Rectangle GetAbsBounds(View element)
         {
-            return new Rectangle(element.Bounds.X / (screenWidth - element.Width), element.Bounds.Y / (screenHeight - element.Height), -1, -1);
+            return new Rectangle(element.Bounds.X / (screenWidth - element.Width), element.Bounds.Y / (screenHeight - element.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
         }
 
         private void ShowHideGuide(bool visible)
@@ -262,11 +262,11 @@ namespace VGamepad
                         Guide.ImageSource = "xbox.png";
                         if (Device.RuntimePlatform == Device.iOS)
                         {
-                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.48, 0.013, -1, -1));
+                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.48, 0.013, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         }
                         else
                         {
-                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.45, 0.013, -1, -1));
+                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.45, 0.013, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         }
                         Touchpad.IsVisible = false;
                     }
@@ -276,12 +276,12 @@ namespace VGamepad
                         
                         if (Device.RuntimePlatform == Device.iOS)
                         {
-                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.49, 0.87, -1, -1));
+                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.49, 0.87, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                             
                         }
                         else
                         {
-                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.475, 0.87, -1, -1));
+                            AbsoluteLayout.SetLayoutBounds(Guide, new Rectangle(0.475, 0.87, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                         }
                         Touchpad.IsVisible = true;
                     }

@@ -155,8 +155,8 @@ namespace VGamepad
             Application.Current.Properties.Remove(controllerTheme + "_" + Touchpad.Text);
             Application.Current.Properties.Remove(controllerTheme + "_" + Talk.Text);
 
-            AbsoluteLayout.SetLayoutBounds(Rec, new Rectangle(0.091, 0.992, -1, -1));
-            AbsoluteLayout.SetLayoutBounds(Talk, new Rectangle(0.035, 0.992, -1, -1));
+            AbsoluteLayout.SetLayoutBounds(Rec, new Rectangle(0.091, 0.992, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutBounds(Talk, new Rectangle(0.035, 0.992, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 
             await Application.Current.SavePropertiesAsync();
             FixLayout(true);
