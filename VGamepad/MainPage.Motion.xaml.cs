@@ -123,7 +123,7 @@ namespace VGamepad
         {
             SensitivitySlider.Value = v;
             sensitivity = 5;
-            even = (int)(20 + v);
+            pitchDeadZone = (int)(20 + v);
             tilt = (int)(35 + v);
             minZTilt = (int)(27 - v);
             maxZTilt = (int)(57 + v);

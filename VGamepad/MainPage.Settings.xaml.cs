@@ -422,7 +422,7 @@ namespace VGamepad
                         pitch += xZdifference;
                     }
 
-                    if (pitch < even && pitch > -even && roll < maxZTilt && roll > minZTilt)
+                    if (pitch < pitchDeadZone && pitch > -pitchDeadZone && roll < maxZTilt && roll > minZTilt)
                     {
                         lastInteracted = DateTime.Now;
                         if (Navigation.TouchButtonTrigger != "all")
@@ -431,7 +431,7 @@ namespace VGamepad
                             StartCommunicating("released:all");
                         }
                     }
-                    else if (!xAxisOnly && (pitch < even && pitch > -even && roll > maxZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
+                    else if (!xAxisOnly && (pitch < pitchDeadZone && pitch > -pitchDeadZone && roll > maxZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
                     {
                         if (Navigation.TouchButtonTrigger != "N" + up)
                         {
@@ -439,7 +439,7 @@ namespace VGamepad
                             StartCommunicating("pressed:N" + up);
                         }
                     }
-                    else if (!xAxisOnly && (pitch < even && pitch > -even && roll < minZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
+                    else if (!xAxisOnly && (pitch < pitchDeadZone && pitch > -pitchDeadZone && roll < minZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
                     {
                         if (Navigation.TouchButtonTrigger != "N" + down)
                         {
@@ -517,7 +517,7 @@ namespace VGamepad
                         pitch += xZdifference;
                     }
 
-                    if (pitch < even && pitch > -even && roll < -minZTilt && roll > -maxZTilt)
+                    if (pitch < pitchDeadZone && pitch > -pitchDeadZone && roll < -minZTilt && roll > -maxZTilt)
                     {
                         lastInteracted = DateTime.Now;
                         if (Navigation.TouchButtonTrigger != "all")
@@ -526,7 +526,7 @@ namespace VGamepad
                             StartCommunicating("released:all");
                         }
                     }
-                    else if (!xAxisOnly && (pitch < even && pitch > -even && roll < -maxZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
+                    else if (!xAxisOnly && (pitch < pitchDeadZone && pitch > -pitchDeadZone && roll < -maxZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
                     {
                         if (Navigation.TouchButtonTrigger != "N" + up)
                         {
@@ -534,7 +534,7 @@ namespace VGamepad
                             StartCommunicating("pressed:N" + up);
                         }
                     }
-                    else if (!xAxisOnly && (pitch < even && pitch > -even && roll > -minZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
+                    else if (!xAxisOnly && (pitch < pitchDeadZone && pitch > -pitchDeadZone && roll > -minZTilt && Math.Abs(roll) < maxAngle && Math.Abs(pitch) < maxAngle))
                     {
                         if (Navigation.TouchButtonTrigger != "N" + down)
                         {

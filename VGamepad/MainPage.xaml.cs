@@ -94,7 +94,7 @@ namespace VGamepad
 		Button moveButton;
 		string interstitialAdId;
 		bool showAds = true;
-		int even = 0;  //To control the vibration again for joysticks of center-tap was activated.
+		int pitchDeadZone = 0;  //Within this pitch either way the D-pad motion stays released.
 
 		int angle = 180;
 		string up = "D";
