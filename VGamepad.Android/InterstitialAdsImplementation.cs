@@ -98,7 +98,7 @@ namespace VGamepad.Droid
                     
                 }
             }
-            return null;
+            return displayTask.Task;
         }
 
 

@@ -44,6 +44,7 @@ namespace VGamepad.Droid.CustomRenderers
 				adview.AdSize = AdSize.SmartBanner;
 				adview.AdUnitId = adunitId;
 				adview.LoadAd(new AdRequest.Builder().Build());
+				ad = adview;
 
 				SetNativeControl(adview);
 			}
@@ -55,6 +56,7 @@ namespace VGamepad.Droid.CustomRenderers
 			{
 				ad.Destroy();
 				ad.Visibility = ViewStates.Gone;
+				ad = null;
 			}
 		}
 
@@ -68,6 +70,7 @@ namespace VGamepad.Droid.CustomRenderers
 				ad.AdSize = AdSize.SmartBanner;
 				ad.AdUnitId = adunitId;
 				ad.LoadAd(new AdRequest.Builder().Build());
+				SetNativeControl(ad);
 			}
 			else
 			{

@@ -163,7 +163,7 @@ namespace VGamepad.Droid.CustomRenderers
             if (result.Key != null && result.Value != null)
             {
                 TriggerButton(result.Key, state);
-                return new Tuple<int, int, int, int>(result.Value.Item1 + differenceX, result.Value.Item2 + differenceX, result.Value.Item3 + differenceY, result.Value.Item4 + differenceX);
+                return new Tuple<int, int, int, int>(result.Value.Item1 + differenceX, result.Value.Item2 + differenceY, result.Value.Item3 + differenceX, result.Value.Item4 + differenceY);
             }
             else
                 return null;

@@ -120,9 +120,13 @@ namespace VGamepad.Tests
                 int mark = Mark(server);
                 phone.Send("touch Navigation down 178 76");
                 Sent(server, mark, "pressed:NU");
-                // The glow now has NU's entry size (149 x 181 px), which the next position is matched with.
-                phone.Send("touch Navigation move 323 213");
+                // The glow now has NU's entry size (174 x 181 px), which the next position is matched with: at (193, 223)
+                // that is NR (a glow 25 px narrower would match NDR), and so it is at (323, 213).
+                phone.Send("touch Navigation move 193 223");
                 Sent(server, mark, "pressed:NR");
+                int moved = Mark(server);
+                phone.Send("touch Navigation move 323 213");
+                Sent(server, moved, "pressed:NR");
                 phone.Send("touch Navigation up 323 213");
                 Sent(server, mark, "released:all");
             }
