@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -106,7 +107,7 @@ namespace VGamepad
             }
             catch
             {
-                HandleReconnect();
+                Task.Run(() => HandleReconnect());
             }
         }
         public void Sleep(bool android = false)
@@ -207,6 +208,7 @@ namespace VGamepad
             base.OnAppearing();
             BindingContext = new ViewModels.MainPageViewModel();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Connect()
         {
             try
@@ -278,6 +280,7 @@ namespace VGamepad
 
                 Device.StartTimer(TimeSpan.FromSeconds(2), () =>
                 {
+                    if (registered || clientSocket == null) return false;
                     sendBuffer = new Byte[clientSocket.ReceiveBufferSize];
                     clientSocket.BeginReceive(sendBuffer, 0, sendBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallback), sendBuffer);
                     //Check 2 seconds later if the phone name has been registered
@@ -350,7 +353,7 @@ namespace VGamepad
             {
                 if (clientSocket != null)
                 {
-                    clientSocket.Disconnect(false);
+                    clientSocket.Close();
                 }
                 clientSocket = null;
                 Connect();
@@ -774,7 +777,7 @@ namespace VGamepad
         {
             if (clientSocket != null)
             {
-                clientSocket.Disconnect(true);
+                clientSocket.Close();
             }
         }
         private void Button_Clicked(object sender, EventArgs e)

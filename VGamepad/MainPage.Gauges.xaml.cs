@@ -26,14 +26,14 @@ namespace VGamepad
                 int right = (int)(centerX + radius);
                 int bottom = (int)(radius + radius + topPadding);
 
-                SKPaint emptyPaint = new SKPaint
+                using SKPaint emptyPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Transparent.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKPaint progressPaint = new SKPaint
+                using SKPaint progressPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Red.ToSKColor(),
@@ -41,10 +41,10 @@ namespace VGamepad
                     StrokeCap = SKStrokeCap.Round
                 };
                 SKRect rect = new SKRect(left, top, right, bottom);
-                SKPath path = new SKPath();
+                using SKPath path = new SKPath();
                 path.AddArc(rect, startAngle, sweepAngle);
                 canvas.DrawPath(path, emptyPaint);
-                SKPath path2 = new SKPath();
+                using SKPath path2 = new SKPath();
                 path2.AddArc(rect, startAngle, (float)sweepAngleSlider2.Value);
                 canvas.DrawPath(path2, progressPaint);
             }
@@ -72,14 +72,14 @@ namespace VGamepad
                 int right = (int)(centerX + radius);
                 int bottom = (int)(radius + radius + topPadding);
 
-                SKPaint emptyPaint = new SKPaint
+                using SKPaint emptyPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Transparent.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKPaint progressPaint = new SKPaint
+                using SKPaint progressPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.Red.ToSKColor(),
@@ -87,10 +87,10 @@ namespace VGamepad
                     StrokeCap = SKStrokeCap.Round
                 };
                 SKRect rect = new SKRect(left, top, right, bottom);
-                SKPath path = new SKPath();
+                using SKPath path = new SKPath();
                 path.AddArc(rect, startAngle, sweepAngle);
                 canvas.DrawPath(path, emptyPaint);
-                SKPath path2 = new SKPath();
+                using SKPath path2 = new SKPath();
                 path2.AddArc(rect, startAngle, (float)sweepAngleSlider1.Value);
                 canvas.DrawPath(path2, progressPaint);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -26,7 +27,7 @@ namespace VGamepad
 			System.Threading.Thread.Sleep(100);
 			StartCommunicating("pressed:all");
 			System.Threading.Thread.Sleep(100);
-			autoStartCommunicating();
+			Task.Run(() => autoStartCommunicating());
 		}
 		
 		public System.Action GetPressureData 
@@ -58,7 +59,7 @@ namespace VGamepad
 			if (Device.RuntimePlatform == Device.iOS && player.ForceEnabled()) {
 				button5.BackgroundColor = Color.LightYellow;
 				Device.StartTimer(TimeSpan.FromSeconds(.15), () => {
-					button5.BackgroundColor = Color.Transparent;
+					((Button)sender).BackgroundColor = Color.Transparent;
 					return false;
 				});
 			}
@@ -91,7 +92,7 @@ namespace VGamepad
 			if (Device.RuntimePlatform == Device.iOS && player.ForceEnabled()) {
 				button4.BackgroundColor = Color.LightYellow;
 				Device.StartTimer(TimeSpan.FromSeconds(.15), () => {
-					button4.BackgroundColor = Color.Transparent;
+					((Button)sender).BackgroundColor = Color.Transparent;
 					return false;
 				});
 			}

@@ -231,7 +231,7 @@ namespace VGamepad
         }
         private bool IsTablet()
         {
-            return DeviceInfo.Name.ToLower().Contains("ipad");
+            return DeviceInfo.Idiom == DeviceIdiom.Tablet;
         }
     }
 }

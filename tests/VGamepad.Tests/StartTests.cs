@@ -142,6 +142,16 @@ namespace VGamepad.Tests
                 server.Drain();
                 phone.Send("127.0.0.4");
                 server.WaitFor("# phone connected");
+                // Then to an IP where no server is, and back once the keep-alive has tried it again: the socket that never connected is let go.
+                phone.Send("tap ChangeIP");
+                phone.WaitFor("[prompt] Please enter the IP");
+                phone.Send("127.0.0.99");
+                Thread.Sleep(5000);
+                phone.Send("tap ChangeIP");
+                phone.WaitFor("[prompt] Please enter the IP");
+                server.Drain();
+                phone.Send("127.0.0.4");
+                server.WaitFor("id=Pixel 7");
             }
         }
     }
